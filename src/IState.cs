@@ -942,12 +942,12 @@
 
       /// <summary>
       /// Increase and decrease timers exclude each other: both coroutines stop and the opposite
-      /// timer is reset to -1 before the refresh. Static marks ignore this call.
+      /// timer is reset to -1 before the refresh. Fixed marks ignore this call.
       /// </summary>
       public Mark increaseTimer(float timer)
       {
 
-        if (Character == null || TRIOManager.Instance == null || InfluenceType == InfluenceType.Static) return this;
+        if (Character == null || TRIOManager.Instance == null || InfluenceType == InfluenceType.Fixed) return this;
         if (decreaseCoroutine != null)
           TRIOManager.Instance.StopCoroutine(decreaseCoroutine);
         if (increaseCoroutine != null)
@@ -962,7 +962,7 @@
 
       public Mark decreaseTimer(float timer)
       {
-        if (Character == null || TRIOManager.Instance == null || InfluenceType == InfluenceType.Static) return this;
+        if (Character == null || TRIOManager.Instance == null || InfluenceType == InfluenceType.Fixed) return this;
         if (decreaseCoroutine != null)
           TRIOManager.Instance.StopCoroutine(decreaseCoroutine);
         if (increaseCoroutine != null)

@@ -137,7 +137,7 @@ namespace Sollaren
 
         public override void OnSpeakSequence(TCharacter character, string text, SpeakState speakState)
         {
-            if (speakState == SpeakState.Text)
+            if (speakState == SpeakState.Talking)
             {
                 Debug.Log($"Character({character.ID}) says: {text}");
             }

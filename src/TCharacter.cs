@@ -401,7 +401,7 @@ namespace Sollaren
                 // Adding a mark that is already present does nothing unless it is Stackable. A
                 // stackable mark gains BaseInfluence up to MaxInfluence and has its timers
                 // restarted.
-                if (mark.InfluenceType == InfluenceType.NoInfluence) { return mark; }
+                if (mark.InfluenceType == InfluenceType.Fixed) { return mark; }
 
                 else if(mark.InfluenceType == InfluenceType.Stackable)
                 {
@@ -497,7 +497,7 @@ namespace Sollaren
         {
             if (TryGetMark(markName,out Mark mark))
             {
-                if(mark.InfluenceType == InfluenceType.NoInfluence) return;
+                if(mark.InfluenceType == InfluenceType.Fixed) return;
 
                 // Removal happens when one step would bring the influence to 0 or below. For
                 // example, with influence 3 and base 3 the mark is removed, and with influence 5
@@ -524,7 +524,7 @@ namespace Sollaren
             influence = Mathf.Abs(influence);
             if (TryGetMark(markName, out Mark mark))
             {
-                if (mark.InfluenceType == InfluenceType.NoInfluence) return;
+                if (mark.InfluenceType == InfluenceType.Fixed) return;
 
                 if (mark.Influence - influence <= 0)
                 {
@@ -549,7 +549,7 @@ namespace Sollaren
 
             if (TryGetMark(markName, out Mark mark))
             {
-                if (mark.InfluenceType == InfluenceType.NoInfluence) return;
+                if (mark.InfluenceType == InfluenceType.Fixed) return;
 
                 // A mark at its cap ignores further increases, but decreases still apply. An
                 // increase below the cap can overshoot it.
@@ -578,9 +578,9 @@ namespace Sollaren
         /// <param name="influence"></param>
         public void SetMarkInfluence(Mark mark,int influence)
         {
-            if(mark.InfluenceType == InfluenceType.NoInfluence) return;
+            if(mark.InfluenceType == InfluenceType.Fixed) return;
 
-            // Any value below 1 removes the mark, even if it has NoInfluence, because this check
+            // Any value below 1 removes the mark, even if it is Fixed, because this check
             // comes before the type check in the string overload.
             if(influence < 1)
             {
@@ -605,7 +605,7 @@ namespace Sollaren
             }
             if (TryGetMark(markName, out Mark mark))
             {
-                if (mark.InfluenceType == InfluenceType.NoInfluence) return;
+                if (mark.InfluenceType == InfluenceType.Fixed) return;
 
                 mark.db_i_nfluence(influence, true);
 
@@ -615,7 +615,7 @@ namespace Sollaren
         }
         public void AddMarkInfluence(Mark mark, int influence)
         {
-            if (influence == 0||mark.InfluenceType == InfluenceType.NoInfluence) return;
+            if (influence == 0||mark.InfluenceType == InfluenceType.Fixed) return;
 
             if (mark.Influence >= mark.MaxInfluence && influence > 0)
                 return;

@@ -75,7 +75,7 @@ namespace Sollaren
             // pass is current.
             if (Loop == -1)
             {
-                if (type == LoopType.Incremental)
+                if (type == LoopType.Normal)
                 {
                     leaning = behaviour.StartCoroutine(ISetValue(behaviour, from, to, time, onUpdate, onComplete,
                         loopComplete, 0, type, false));
@@ -92,7 +92,7 @@ namespace Sollaren
             }
             else if (Loop > 1)
             {
-                if (type == LoopType.Incremental)
+                if (type == LoopType.Normal)
                 {
                     // Loop counts the passes remaining: a loopCount of 3 runs passes at 3, 2 and
                     // 1, three in total.
@@ -158,7 +158,7 @@ namespace Sollaren
 
             if (Loop == -1)
             {
-                if (type == LoopType.Incremental)
+                if (type == LoopType.Normal)
                 {
                     leaning = behaviour.StartCoroutine(ISetValue(behaviour, from, to, time, onUpdate, onComplete,
                         loopComplete, 0, type, false));
@@ -173,7 +173,7 @@ namespace Sollaren
             }
             else if (Loop > 1)
             {
-                if (type == LoopType.Incremental)
+                if (type == LoopType.Normal)
                 {
                     Loop--;
                     leaning = behaviour.StartCoroutine(ISetValue(behaviour, from, to, time, onUpdate, onComplete,

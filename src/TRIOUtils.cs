@@ -15,7 +15,7 @@ namespace Sollaren
     public static class TRIOUtils
     {
         #region Array
-        public static T[] AddArray<T>(T[] array, T item)
+        public static T[] AddArray<T>(this T[] array, T item)
         {
             // Always returns a new array one longer, with item last; the passed array is left
             // unchanged.
@@ -92,7 +92,7 @@ namespace Sollaren
         /// </summary>
         public static void AudioSourcePreset(AudioSource source, AudioMode mode)
         {
-            if (mode == AudioMode.Sound2D)
+            if (mode == AudioMode._2D)
             {
                 source.spatialBlend = 0;
                 source.rolloffMode = AudioRolloffMode.Logarithmic;
@@ -286,7 +286,7 @@ namespace Sollaren
             }
 
 
-            // The tween runs loopCount + 1 times, and -1 repeats forever. Yoyo restarts from
+            // The tween runs loopCount + 1 times, and -1 repeats forever. Normal restarts from
             // `from`, and PingPong swaps the direction.
             if (coroutines[name].loopCount != 0 || coroutines[name].loopCount == -1)
             {
@@ -295,7 +295,7 @@ namespace Sollaren
                     // Only the first pass waits for the delay.
                     coroutines[name].delay = 0;
 
-                    if(type == LoopType.Yoyo)
+                    if(type == LoopType.Normal)
                         coroutines[name].coroutine = TRIOManager.Instance.StartCoroutine(ISetValue(name, from, to, time, type));
                     else if(type == LoopType.PingPong)
                         coroutines[name].coroutine = TRIOManager.Instance.StartCoroutine(ISetValue(name, to, from, time, type));

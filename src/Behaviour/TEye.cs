@@ -331,7 +331,7 @@ namespace Sollaren.Behaviour
                     }
                 }
             }
-            else if (blinkBehaviour == BlinkBehaviour.Animator)
+            else if (blinkBehaviour == BlinkBehaviour.Animated)
             {
                 foreach (Animator animator in eyeObjects)
                 {
@@ -416,7 +416,7 @@ namespace Sollaren.Behaviour
         private IEnumerator FlashEye()
         {
             // Animator blinks reopen at once, since the animation itself plays the closed phase.
-            if (blinkBehaviour != BlinkBehaviour.Animator)
+            if (blinkBehaviour != BlinkBehaviour.Animated)
                 yield return new WaitForSeconds(blinkDuration);
 
             if (blinkBehaviour == BlinkBehaviour.Sprite)

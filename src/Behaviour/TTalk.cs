@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using JSAM;
 using System.Text.RegularExpressions;
 using System.Linq;
 using UnityEngine;
-using UI;
 
 namespace Sollaren.Behaviour
 {
@@ -531,7 +529,7 @@ namespace Sollaren.Behaviour
             // Screaming. Any other line reports Talking with the cleaned text.
             if(durations.Count > 0 && String.IsNullOrEmpty(textNoLoops)) {
                 onSpeakSequence(string.Empty, SpeakState.Waiting);
-                _onSpeakSequence(string.Empty, SpeakState.Waiting);
+                _onSpeakSequence.Invoke(string.Empty, SpeakState.Waiting);
                 TRIOManager.Instance._onSpeakSequence?.Invoke(Character, string.Empty, SpeakState.Waiting);
                 if (!isSequence) {
                     onSpeakStart.Invoke();
@@ -541,7 +539,7 @@ namespace Sollaren.Behaviour
             }
             else if(screamDurations.Count > 0 && String.IsNullOrEmpty(textNoLoops)) {
                 onSpeakSequence(string.Empty, SpeakState.Screaming);
-                _onSpeakSequence(string.Empty, SpeakState.Screaming);
+                _onSpeakSequence.Invoke(string.Empty, SpeakState.Screaming);
                 TRIOManager.Instance._onSpeakSequence?.Invoke(Character, string.Empty, SpeakState.Screaming);
                 if (!isSequence) {
                     onSpeakStart.Invoke();
@@ -551,7 +549,7 @@ namespace Sollaren.Behaviour
             }
             else {
                 onSpeakSequence(textNoLoops, SpeakState.Talking);
-                _onSpeakSequence(textNoLoops, SpeakState.Talking);
+                _onSpeakSequence.Invoke(textNoLoops, SpeakState.Talking);
                 TRIOManager.Instance._onSpeakSequence?.Invoke(Character, textNoLoops, SpeakState.Talking);
                 if (!isSequence) {
                     onSpeakStart.Invoke();
@@ -655,7 +653,7 @@ namespace Sollaren.Behaviour
 
             if(durations.Count > 0 && String.IsNullOrEmpty(textNoLoops)) {
                 onSpeakSequence(string.Empty, SpeakState.Waiting);
-                _onSpeakSequence(string.Empty, SpeakState.Waiting);
+                _onSpeakSequence.Invoke(string.Empty, SpeakState.Waiting);
                 TRIOManager.Instance._onSpeakSequence?.Invoke(Character, string.Empty, SpeakState.Waiting);
                 if (!isSequence) {
                     onSpeakStart.Invoke();
@@ -665,7 +663,7 @@ namespace Sollaren.Behaviour
             }
             else if(screamDurations.Count > 0 && String.IsNullOrEmpty(textNoLoops)) {
                 onSpeakSequence(string.Empty, SpeakState.Screaming);
-                _onSpeakSequence(string.Empty, SpeakState.Screaming);
+                _onSpeakSequence.Invoke(string.Empty, SpeakState.Screaming);
                 TRIOManager.Instance._onSpeakSequence?.Invoke(Character, string.Empty, SpeakState.Screaming);
                 if (!isSequence) {
                     onSpeakStart.Invoke();
@@ -675,7 +673,7 @@ namespace Sollaren.Behaviour
             }
             else {
                 onSpeakSequence(textNoLoops, SpeakState.Talking);
-                _onSpeakSequence(textNoLoops, SpeakState.Talking);
+                _onSpeakSequence.Invoke(textNoLoops, SpeakState.Talking);
                 TRIOManager.Instance._onSpeakSequence?.Invoke(Character, textNoLoops, SpeakState.Talking);
                 if (!isSequence) {
                     onSpeakStart.Invoke();
@@ -750,7 +748,7 @@ namespace Sollaren.Behaviour
             {
                 
                 onSpeakEnd();
-                _onSpeakEnd();
+                _onSpeakEnd.Invoke();
                 TRIOManager.Instance._onSpeakEnd?.Invoke(Character);
                 // The chain is finished, so the stored coroutine handles are dropped and the next
                 // SpeakQueue starts a new list.
