@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Events;
 
 namespace Sollaren.Example
 {
@@ -16,9 +17,10 @@ namespace Sollaren.Example
             var manager = new GameObject("TRIO Manager").AddComponent<TRIOManager>();
             manager.database = database;
 
-            Character("player", "Aria", true, database, "Kind", "Brave");
-            Character("npc1", "Borin", false, database, "Brave");
-            Character("npc2", "Cato", false, database, "Kind");
+            Character("player", "Aria", true, database, "Kind", "Brave", "Insulted");
+            TCharacter borin = Character("npc1", "Borin", false, database, "Brave", "Anger", "Calm");
+            Character("npc2", "Cato", false, database, "Cursed", "Blessed");
+            Listener(borin);
         }
 
         static TRIODatabase Database()
@@ -27,10 +29,18 @@ namespace Sollaren.Example
             database.DebugMode = true;
             database.States.Add(new IState("Happy", State.State));
             database.States.Add(new IState("Sad", State.State));
+            database.States.Add(new IState("Angry", State.State));
+            database.States.Add(new IState("Furious", State.State));
             database.States.Add(new IState("Courage", State.Trait));
 
             database.Marks.Add(NewMark("Kind", IClass.Trait, "Warm to everyone.", positive: new[] { "Happy" }));
             database.Marks.Add(NewMark("Brave", IClass.Trait, "Faces what comes.", positive: new[] { "Courage" }));
+            database.Marks.Add(NewMark("Insulted", IClass.Event, "Someone was rude.", influence: 3, duration: 8, positive: new[] { "Sad" }));
+            database.Marks.Add(NewMark("Anger", IClass.Event, "Grows by the second.", influence: 2, influenceType: InfluenceType.Stackable,
+                increaseTimer: 2, positive: new[] { "Angry" }, triggerState: "Furious", threshold: 6));
+            database.Marks.Add(NewMark("Calm", IClass.Event, "Keeps anger down for a while.", influence: 5, duration: 5, suppresses: new[] { "Anger" }));
+            database.Marks.Add(NewMark("Cursed", IClass.Trait, "No blessing takes.", blocks: new[] { "Blessed" }));
+            database.Marks.Add(NewMark("Blessed", IClass.Trait, "Luck follows.", positive: new[] { "Happy" }));
 
             database.Variables.Add(new Variable("Name") { Type = VariableType.String, StringValue = "Nobody" });
             database.Variables.Add(new Variable("IsPlayer") { Type = VariableType.Bool });
@@ -52,6 +62,40 @@ namespace Sollaren.Example
             character.Variables.Add(nameVariable);
             character.Variables.Add(playerVariable);
             return character;
+        }
+
+        /// <summary>
+        /// A TListener on the character whose UnityEvents write to the console.
+        /// </summary>
+        static void Listener(TCharacter character)
+        {
+            var listener = new GameObject(character.name + " Listener").AddComponent<TListener>();
+            Engine.SetField(listener, "character", character);
+            listener.listener.AddRange(new[]
+            {
+                TListener.Listener.AchievedMark, TListener.Listener.RemoveMark, TListener.Listener.SuppressedMark,
+                TListener.Listener.ReleasedMark, TListener.Listener.StateChanged, TListener.Listener.TriggerState,
+            });
+            string who = $"[{character.name}'s listener]";
+            Engine.SetField(listener, "OnAchievedMark", Event<Mark>(m => Debug.Log($"{who} gained {m}")));
+            Engine.SetField(listener, "OnSuppressedMark", Event<Mark>(m => Debug.Log($"{who} {m} is suppressed")));
+            Engine.SetField(listener, "OnReleasedMark", Event<Mark>(m => Debug.Log($"{who} {m} is released")));
+            var removed = new UnityEvent<Mark, Reason>();
+            removed.AddListener((m, r) => Debug.Log($"{who} lost {m} ({r})"));
+            Engine.SetField(listener, "OnRemoveMark", removed);
+            var changed = new UnityEvent<string, string>();
+            changed.AddListener((o, n) => Debug.Log($"{who} state {o} -> {n}"));
+            Engine.SetField(listener, "OnStateChanged", changed);
+            var triggered = new UnityEvent<IState, Mark>();
+            triggered.AddListener((s, m) => Debug.Log($"{who} {m} forces {s}"));
+            Engine.SetField(listener, "OnTriggerState", triggered);
+        }
+
+        static UnityEvent<T> Event<T>(UnityAction<T> action)
+        {
+            var e = new UnityEvent<T>();
+            e.AddListener(action);
+            return e;
         }
 
         /// <summary>

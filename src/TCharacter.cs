@@ -67,6 +67,7 @@ namespace Sollaren
                     else
                     {
                         selectedState      = index;
+                        firstRun           = false;
                         _onStateChanged?.Invoke(oldState, database.States[index]);
                         TRIOManager.Instance._onStateChanged?.Invoke(this, oldState, database.States[index]);
                         TRIOEditor.Log($"State is set to {value} from {oldState.Name}.", TLog.Log, gameObject);
@@ -804,6 +805,7 @@ namespace Sollaren
                                     Consoles);
             // The default values are copied from the template, then the current influence, without
             // raising events.
+            newMark.KeepBlockingWhileSuppressed = mark.KeepBlockingWhileSuppressed;
             newMark.db_d_efault(mark);
             newMark.db_i_nfluence(mark.Influence, false);
             return newMark;
@@ -1035,6 +1037,7 @@ namespace Sollaren
                         IState triggeredState = database.stringToState(Triggers[0].TriggerState);
                         CurrentState      = triggeredState;
                         _onTriggerState?.Invoke(triggeredState, Triggers[0]);
+                        TRIOManager.Instance._onTriggeredState?.Invoke(this, triggeredState, Triggers[0]);
                     }
                 }
             }
@@ -1073,8 +1076,7 @@ namespace Sollaren
         }
 
         /// <summary>
-        /// The copies start with their own influence value rather than the stored one, and they
-        /// share the Marks list with the live data.
+        /// The copies take the stored influence, and they share the Marks list with the live data.
         /// </summary>
         public IReadData[] GetStateData()
         {
@@ -1083,6 +1085,7 @@ namespace Sollaren
             foreach (IReadData read in stateAndMarkData)
             {
                 IReadData newRead = new IReadData(read.State);
+                newRead.Influence = read.Influence;
                 newRead.Marks     = read.Marks;
                 _sad[i++] = newRead;
             }

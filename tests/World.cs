@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
+using UnityEngine.Events;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -13,18 +16,39 @@ namespace Sollaren.Tests
     {
         public const float Step = 0.02f;
 
+        /// <summary>
+        /// What Debug printed since the reset, rich-text tags removed; RawLogs keeps them.
+        /// </summary>
         public static readonly List<string> Logs = new List<string>();
+        public static readonly List<string> RawLogs = new List<string>();
 
         static World()
         {
-            Application.logMessageReceived += (text, stack, type) => Logs.Add(Debug.StripTags(text));
+            Application.logMessageReceived += (text, stack, type) =>
+            {
+                RawLogs.Add(text);
+                Logs.Add(Debug.StripTags(text));
+            };
         }
 
+        /// <summary>
+        /// An empty scene, no save file, and a new database with the default state and these.
+        /// </summary>
         public static TRIODatabase Reset(params IState[] states)
+        {
+            if (File.Exists(TRIOSaveSystem.FullPath)) File.Delete(TRIOSaveSystem.FullPath);
+            return Restart(states);
+        }
+
+        /// <summary>
+        /// An empty scene and a new database, keeping the save file.
+        /// </summary>
+        public static TRIODatabase Restart(params IState[] states)
         {
             Engine.Reset();
             TRIOUtils.Coroutines.Clear();
             Logs.Clear();
+            RawLogs.Clear();
             Time.fixedDeltaTime = Step;
             TRIODatabase database = ScriptableObject.CreateInstance<TRIODatabase>();
             database.DebugMode = true;
@@ -56,6 +80,31 @@ namespace Sollaren.Tests
                 triggerState, threshold, max, influenceType, new List<string>(positive ?? new string[0]),
                 new List<string>(negative ?? new string[0]), new List<string>(suppresses ?? new string[0]),
                 new List<string>(blocks ?? new string[0]), 1f, 1f, new List<Console>(console));
+        }
+
+        /// <summary>
+        /// A manager and characters built as a scene, then the first frame, which gives the
+        /// default marks.
+        /// </summary>
+        public static TCharacter[] Scene(TRIODatabase database, params string[] ids)
+        {
+            var characters = new TCharacter[ids.Length];
+            Engine.Build(() =>
+            {
+                Manager(database);
+                for (int i = 0; i < ids.Length; i++) characters[i] = Character(ids[i]);
+            });
+            Engine.Frame(Step);
+            return characters;
+        }
+
+        public static TUnityEvent Listener(string state, UnityAction onIn, UnityAction onOut)
+        {
+            var enter = new UnityEvent();
+            var leave = new UnityEvent();
+            if (onIn != null) enter.AddListener(onIn);
+            if (onOut != null) leave.AddListener(onOut);
+            return new TUnityEvent(state, enter, leave, string.Empty);
         }
 
         public static void Run(float seconds) => Engine.Run(seconds, Step);
