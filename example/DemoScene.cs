@@ -35,9 +35,11 @@ namespace Sollaren.Example
 
             database.Marks.Add(NewMark("Kind", IClass.Trait, "Warm to everyone.", positive: new[] { "Happy" }));
             database.Marks.Add(NewMark("Brave", IClass.Trait, "Faces what comes.", positive: new[] { "Courage" }));
-            database.Marks.Add(NewMark("Insulted", IClass.Event, "Someone was rude.", influence: 3, duration: 8, positive: new[] { "Sad" }));
+            database.Marks.Add(NewMark("Insulted", IClass.Event, "Someone was rude.", influence: 3, duration: 8, positive: new[] { "Sad" },
+                console: new Console("if(Reason == \"Forgotten\")\nLog(\"[string:var=Name] has let the insult go.\")\n}", Console.CommandCondition.Removed)));
             database.Marks.Add(NewMark("Anger", IClass.Event, "Grows by the second.", influence: 2, influenceType: InfluenceType.Stackable,
-                increaseTimer: 2, positive: new[] { "Angry" }, triggerState: "Furious", threshold: 6));
+                increaseTimer: 2, positive: new[] { "Angry" }, triggerState: "Furious", threshold: 6,
+                console: new Console("Log(\"[string:var=Name] loses their temper at [influence]!\")", Console.CommandCondition.Trigger)));
             database.Marks.Add(NewMark("Calm", IClass.Event, "Keeps anger down for a while.", influence: 5, duration: 5, suppresses: new[] { "Anger" }));
             database.Marks.Add(NewMark("Cursed", IClass.Trait, "No blessing takes.", blocks: new[] { "Blessed" }));
             database.Marks.Add(NewMark("Blessed", IClass.Trait, "Luck follows.", positive: new[] { "Happy" }));

@@ -53,10 +53,11 @@ namespace Sollaren
             // If-blocks run first, against the unmodified script, so their commands see variable
             // values from before any top-level SetVariable in the same script.
             RunConditions(mark, reason);
-            // Removes each if-block (from "if" to the first line that holds only a closing brace)
-            // so the top level runs only the unconditional commands; a block whose brace is not on
-            // its own line stays in the text and its commands run unconditionally.
-            Execute(mark, reason, Regex.Replace(CMD, @"((if)[\w\W]*?(\r?\n}))", string.Empty, RegexOptions.IgnoreCase));
+            // Removes each if-block (from an "if(" that starts a word to the first line that holds
+            // only a closing brace) so the top level runs only the unconditional commands; a block
+            // whose brace is not on its own line stays in the text and its commands run
+            // unconditionally.
+            Execute(mark, reason, Regex.Replace(CMD, @"((\bif\()[\w\W]*?(\r?\n}))", string.Empty, RegexOptions.IgnoreCase));
         }
         /// <summary>
         /// Runs one pass of substitutions followed by commands; each placeholder or command kind is
@@ -373,8 +374,8 @@ namespace Sollaren
                 desc = Regex.Replace(desc, @"(\\r)", "\r");
                 _mark.setDescription(desc);
             }
-            // This pattern also matches inside "RemoveNegativeState(" and "RemovePositiveState(",
-            // so those commands also try to remove a mark with the same name.
+            // The "(" must follow "Remove" directly, so "RemoveNegativeState(" and
+            // "RemovePositiveState(" are not matched here.
             foreach (Match match in Regex.Matches(cmd, @"(?<=Remove\s*\(\s*\"")(.*?)(?=\s*\""\s*\))"))
             {
                 // "this" removes the owning mark with reason Removed; any other name is removed
@@ -406,9 +407,9 @@ namespace Sollaren
                 Match stateText = Regex.Match(match.Value, @"(?<=\s*\"")(.*?)(?=\s*\"")");
                 if (stateText.Success)
                 {
-                    // The duration is everything after the first comma up to and including the
-                    // next digit, so "("Stun", 2.5)" yields " 2" and the fraction is lost.
-                    Match duration = Regex.Match(match.Value, @"(?<=\,)(.*?)\d"); 
+                    // The duration is the number after the first comma, so "("Stun", 2.5)" yields
+                    // " 2.5".
+                    Match duration = Regex.Match(match.Value, @"(?<=\,)(.*?)\d+(\.\d+)?");
                     if (duration.Success)
                     {
                         _mark.Character.TemporaryState(stateText.Value, float.Parse(duration.Value));
@@ -424,7 +425,7 @@ namespace Sollaren
                 Match mti = Regex.Match(match.Value, @"(?<=\s*\"")\w(.*?)(?=\s*\"")");
                 if (mti.Success)
                 {
-                    Match influence = Regex.Match(match.Value, @"(?<=\,)(.*?)\d");
+                    Match influence = Regex.Match(match.Value, @"(?<=\,)(.*?)\d+");
                     if (influence.Success)
                     {
                         _mark.Character.AddMark(mti.Value, int.Parse(influence.Value));
@@ -445,8 +446,8 @@ namespace Sollaren
                 _mark.Character.SpeakLine(match.Value);
             foreach (Match match in Regex.Matches(cmd, @"(?<=StartSequence\s*\(\s*\"")(.*?)(?=\s*\""\s*\))"))
                 _mark.Character.StartSequence(match.Value);
-            // Lazy ".*?" then "\s*\d" stops at the first digit, so "SetMax(25)" passes "2"; the
-            // same holds for the other numeric setters below.
+            // The lazy text runs up to the digit before the closing ")", so "SetMax(25)" passes
+            // "25"; the same holds for the other numeric setters below.
             foreach (Match match in Regex.Matches(cmd, @"(?<=SetMax\s*\()(.*?)\s*\d(?=\s*\))"))
                 _mark.setMaxInfluence(int.Parse(match.Value));
             // The text inside the parentheses is ignored; each occurrence calls increase once, and
@@ -455,9 +456,8 @@ namespace Sollaren
                 _mark.increase();
             foreach (Match match in Regex.Matches(cmd, @"(?<=Decrease\()(.*?)(?=\))"))
                 _mark.decrease();
-            // The value must start and end with a digit and have at least two characters, so a
-            // single digit such as "AddInfluence(5)" is not matched and negatives never are.
-            foreach (Match match in Regex.Matches(cmd, @"(?<=AddInfluence\s*\()(\d.*?\d)\s*(?=\s*\))"))
+            // A whole number with an optional sign, such as "AddInfluence(5)" or "AddInfluence(-3)".
+            foreach (Match match in Regex.Matches(cmd, @"(?<=AddInfluence\s*\()\s*[+-]?\d+(?=\s*\))"))
                 _mark.addInfluence(int.Parse(match.Value));
             foreach (Match match in Regex.Matches(cmd, @"(?<=AddNegativeState\s*\(\s*\"")(.*?)(?=\s*\""\s*\))"))
                 _mark.addNegativeState(match.Value);
@@ -475,9 +475,8 @@ namespace Sollaren
                 _mark.setPositiveMultiplier(float.Parse(match.Value));
             foreach (Match match in Regex.Matches(cmd, @"(?<=SetNegativeMultiplier\s*\()(.*?)\s*\d(?=\s*\))"))
                 _mark.setNegativeMultiplier(float.Parse(match.Value));
-            // This pattern also matches inside "UnBlock(", so each unblock first adds the same
-            // block and then removes it.
-            foreach (Match match in Regex.Matches(cmd, @"(?<=Block\s*\(\s*\"")(.*?)(?=\s*\""\s*\))"))
+            // "Block" must start a word, so "UnBlock(" is not matched here.
+            foreach (Match match in Regex.Matches(cmd, @"(?<=\bBlock\s*\(\s*\"")(.*?)(?=\s*\""\s*\))"))
                 _mark.addBlock(match.Value);
             foreach (Match match in Regex.Matches(cmd, @"(?<=UnBlock\s*\(\s*\"")(.*?)(?=\s*\""\s*\))"))
                 _mark.unBlock(match.Value);
@@ -568,7 +567,7 @@ namespace Sollaren
         private void RunConditions(Mark mark, Reason reason)
         {
             //Runs each if block whose condition holds:
-            foreach (Match match in Regex.Matches(CMD, @"((if)[\w\W]*?(\r?\n}))", RegexOptions.IgnoreCase))
+            foreach (Match match in Regex.Matches(CMD, @"((\bif\()[\w\W]*?(\r?\n}))", RegexOptions.IgnoreCase))
             {
                 // Only the first parenthesised condition is read, and it stops at the first ")",
                 // so a condition that holds a call such as Marked("x") is cut there; the patterns
@@ -586,8 +585,7 @@ namespace Sollaren
                         if (symbol.Success && mark.Character.GetVariable<bool>(markBool.Value))
                         {
                             // Each matching test runs the whole block again, so a condition that
-                            // satisfies several tests (for example ">=" also matching "==" or ">"
-                            // checks) executes the block once per test.
+                            // satisfies several tests executes the block once per test.
                             Execute(mark, reason, match.Value);
                         }
                         symbol = Regex.Match(match.Value, @"(?<=\=\s*\=)\s*(false)");
@@ -644,10 +642,8 @@ namespace Sollaren
                     markBool = Regex.Match(condition.Value, @"(?<=\[float\s*:\s*var=)(.*?)(?=\s*\])");
                     if (markBool.Success)
                     {
-                        // This ">" pattern also matches the ">" inside ">=", so ">= 5" runs the
-                        // block for ">" first (value after "=" parses as " 5"? no: the captured
-                        // text starts with "=", so float.Parse throws on ">=" conditions).
-                        Match symbol = Regex.Match(condition.Value, @"(?<=\s*\>\s*)(.*)\d");
+                        // A ">" followed by "=" is left to the ">=" test below.
+                        Match symbol = Regex.Match(condition.Value, @"(?<=\s*\>\s*)(?!=)(.*)\d");
                         if (symbol.Success && mark.Character.GetVariable<float>(markBool.Value) > float.Parse(symbol.Value.Trim()))
                         {
                             Execute(mark, reason, match.Value);
@@ -656,9 +652,8 @@ namespace Sollaren
                     markBool = Regex.Match(condition.Value, @"(?<=\[float\s*:\s*var=)(.*?)(?=\s*\])");
                     if (markBool.Success)
                     {
-                        // Likewise "<" also matches inside "<=", so a "<=" condition reaches
-                        // float.Parse with text that begins with "=".
-                        Match symbol = Regex.Match(condition.Value, @"(?<=\s*\<\s*)(.*)\d");
+                        // Likewise a "<" followed by "=" is left to the "<=" test.
+                        Match symbol = Regex.Match(condition.Value, @"(?<=\s*\<\s*)(?!=)(.*)\d");
                         if (symbol.Success && mark.Character.GetVariable<float>(markBool.Value) < float.Parse(symbol.Value.Trim()))
                         {
                             Execute(mark, reason, match.Value);
@@ -707,7 +702,7 @@ namespace Sollaren
                     markBool = Regex.Match(condition.Value, @"(?<=\[int\s*:\s*var=)(.*?)(?=\s*\])");
                     if (markBool.Success)
                     {
-                        Match symbol = Regex.Match(condition.Value, @"(?<=\s*\>\s*)(.*)\d");
+                        Match symbol = Regex.Match(condition.Value, @"(?<=\s*\>\s*)(?!=)(.*)\d");
                         if (symbol.Success && mark.Character.GetVariable<int>(markBool.Value) > int.Parse(symbol.Value.Trim()))
                         {
                             Execute(mark, reason, match.Value);
@@ -716,7 +711,7 @@ namespace Sollaren
                     markBool = Regex.Match(condition.Value, @"(?<=\[int\s*:\s*var=)(.*?)(?=\s*\])");
                     if (markBool.Success)
                     {
-                        Match symbol = Regex.Match(condition.Value, @"(?<=\s*\<\s*)(.*)\d");
+                        Match symbol = Regex.Match(condition.Value, @"(?<=\s*\<\s*)(?!=)(.*)\d");
                         if (symbol.Success && mark.Character.GetVariable<int>(markBool.Value) < int.Parse(symbol.Value.Trim()))
                         {
                             Execute(mark, reason, match.Value);
@@ -813,16 +808,14 @@ namespace Sollaren
                     {
                         Execute(mark, reason, match.Value);
                     }
-                    markConTxt = Regex.Match(condition.Value, @"(?<=Marked\s*\(\s*\"")(.*?)(?=\s*\"")");
+                    markConTxt = Regex.Match(condition.Value, @"(?<=(?<!\!)Marked\s*\(\s*\"")(.*?)(?=\s*\"")");
                     if (markConTxt.Success && mark.Character.Marked(markConTxt.Value, false))
                     {
                         Execute(mark, reason, match.Value);
                     }
                     Match markConReason = Regex.Match(condition.Value, @"(?<=Reason\s*\!\s*\=\s*\"")(.*?)(?=\"")");
-                    // The reason test runs only when the character also carries a mark with the
-                    // same name as the reason; Enum.Parse throws for a name that is not a Reason
-                    // member.
-                    if (markConReason.Success && mark.Character.Marked(markConReason.Value, false))
+                    // Enum.Parse throws for a name that is not a Reason member.
+                    if (markConReason.Success)
                     {
                         Reason r = (Reason)Enum.Parse(typeof(Reason), markConReason.Value);
                         if (reason != r)
@@ -831,7 +824,7 @@ namespace Sollaren
                         }
                     }
                     markConReason = Regex.Match(condition.Value, @"(?<=Reason\s*\=\s*\=\s*\"")(.*?)(?=\"")");
-                    if (markConReason.Success && mark.Character.Marked(markConReason.Value, false))
+                    if (markConReason.Success)
                     {
                         Reason r = (Reason)Enum.Parse(typeof(Reason), markConReason.Value);
                         if (reason == r)
@@ -839,10 +832,8 @@ namespace Sollaren
                             Execute(mark, reason, match.Value);
                         }
                     }
-                    // The "Suppressed" pattern also matches inside "!Suppressed", so a
-                    // "!Suppressed" condition is evaluated by both tests; exactly one of them
-                    // executes the block when the mark is found.
-                    Match markConSpecialTxt = Regex.Match(condition.Value, @"(?<=Suppressed\s*\(\s*\"")(.*?)(?=\s*\"")");
+                    // A "Suppressed" preceded by "!" is left to the "!Suppressed" test below.
+                    Match markConSpecialTxt = Regex.Match(condition.Value, @"(?<=(?<!\!)Suppressed\s*\(\s*\"")(.*?)(?=\s*\"")");
                     if (markConSpecialTxt.Success)
                     {
                         // "this" refers to the mark that owns the script rather than a mark looked
