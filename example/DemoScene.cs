@@ -17,10 +17,16 @@ namespace Sollaren.Example
             var manager = new GameObject("TRIO Manager").AddComponent<TRIOManager>();
             manager.database = database;
 
-            Character("player", "Aria", true, database, "Kind", "Brave", "Insulted");
+            TCharacter aria = Character("player", "Aria", true, database, "Kind", "Brave", "Insulted", "Promotion");
+            var hat = new GameObject("General Hat");
+            hat.transform.SetParent(aria.transform, false);
+            hat.AddComponent<MeshRenderer>();
+            hat.SetActive(false);
+            aria.Variables.Add(new Variable("GeneralHat") { Type = VariableType.Object, ObjectOverrideValue = hat });
             TCharacter borin = Character("npc1", "Borin", false, database, "Brave", "Anger", "Calm");
             Character("npc2", "Cato", false, database, "Cursed", "Blessed");
             Listener(borin);
+            new GameObject("Listeners Demo").AddComponent<ListenersDemo>();
         }
 
         static TRIODatabase Database()
@@ -31,6 +37,7 @@ namespace Sollaren.Example
             database.States.Add(new IState("Sad", State.State));
             database.States.Add(new IState("Angry", State.State));
             database.States.Add(new IState("Furious", State.State));
+            database.States.Add(new IState("Command", State.State));
             database.States.Add(new IState("Courage", State.Trait));
 
             database.Marks.Add(NewMark("Kind", IClass.Trait, "Warm to everyone.", positive: new[] { "Happy" }));
@@ -41,12 +48,16 @@ namespace Sollaren.Example
                 increaseTimer: 2, positive: new[] { "Angry" }, triggerState: "Furious", threshold: 6,
                 console: new Console("Log(\"[string:var=Name] loses their temper at [influence]!\")", Console.CommandCondition.Trigger)));
             database.Marks.Add(NewMark("Calm", IClass.Event, "Keeps anger down for a while.", influence: 5, duration: 5, suppresses: new[] { "Anger" }));
+            database.Marks.Add(NewMark("Promotion", IClass.Event, "Called to lead.",
+                console: new Console("TRIOMessage(\"Message from TRIO Console\")", Console.CommandCondition.Achieved)));
+            database.Marks.Add(NewMark("Good Commander", IClass.Trait, "Leads well.", influence: 5, positive: new[] { "Command" }));
             database.Marks.Add(NewMark("Cursed", IClass.Trait, "No blessing takes.", blocks: new[] { "Blessed" }));
             database.Marks.Add(NewMark("Blessed", IClass.Trait, "Luck follows.", positive: new[] { "Happy" }));
 
             database.Variables.Add(new Variable("Name") { Type = VariableType.String, StringValue = "Nobody" });
             database.Variables.Add(new Variable("IsPlayer") { Type = VariableType.Bool });
             database.Variables.Add(new Variable("Death") { Type = VariableType.Bool });
+            database.Variables.Add(new Variable("GeneralHat") { Type = VariableType.Object });
             return database;
         }
 

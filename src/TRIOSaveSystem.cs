@@ -45,6 +45,7 @@ namespace Sollaren
                     temporaryDuration = character.temporaryDuration
                 };
                 rootData.characterData.Add(data);
+                TRIOManager.Instance._onSaveCharacter?.Invoke(character);
             }
 
             // Save the character data to a JSON file.
@@ -191,14 +192,15 @@ namespace Sollaren
         }
 
         /// <summary>
-        /// Copies Console from the database mark with the same UniqueID. If none is found, the
-        /// value read from the file stays.
+        /// Copies Console and Default from the database mark with the same UniqueID. If none is
+        /// found, the console read from the file stays.
         /// </summary>
         public static void LoadConsole(Mark mark)
         {
             if (TRIOManager.Instance.database.TryGetMark(mark.UniqueID, out var data))
             {
                 mark.Console = data.Console;
+                mark.db_d_efault(data);
             }
         }
 
