@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using Sollaren.Behaviour;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -16,8 +18,12 @@ namespace Sollaren.Example
 
             var manager = new GameObject("TRIO Manager").AddComponent<TRIOManager>();
             manager.database = database;
+            Speech(manager);
 
-            TCharacter aria = Character("player", "Aria", true, database, "Kind", "Brave", "Insulted", "Promotion");
+            TCharacter aria = Character("player", "Aria", true, database, "Kind", "Brave", "Insulted", "Promotion", "Chatty");
+            aria.gameObject.AddComponent<TTalk>();
+            Mouth(aria, "Normal", true);
+            Mouth(aria, "Sad", false);
             var hat = new GameObject("General Hat");
             hat.transform.SetParent(aria.transform, false);
             hat.AddComponent<MeshRenderer>();
@@ -51,6 +57,8 @@ namespace Sollaren.Example
             database.Marks.Add(NewMark("Promotion", IClass.Event, "Called to lead.",
                 console: new Console("TRIOMessage(\"Message from TRIO Console\")", Console.CommandCondition.Achieved)));
             database.Marks.Add(NewMark("Good Commander", IClass.Trait, "Leads well.", influence: 5, positive: new[] { "Command" }));
+            database.Marks.Add(NewMark("Chatty", IClass.Trait, "Talks at every chance.",
+                console: new Console("StartSequence(\"story\")", Console.CommandCondition.Achieved)));
             database.Marks.Add(NewMark("Cursed", IClass.Trait, "No blessing takes.", blocks: new[] { "Blessed" }));
             database.Marks.Add(NewMark("Blessed", IClass.Trait, "Luck follows.", positive: new[] { "Happy" }));
 
@@ -75,6 +83,46 @@ namespace Sollaren.Example
             character.Variables.Add(nameVariable);
             character.Variables.Add(playerVariable);
             return character;
+        }
+
+        /// <summary>
+        /// The manager's lines, one spoken with a tone clip, and a sequence of them.
+        /// </summary>
+        static void Speech(TRIOManager manager)
+        {
+            manager.Lines.Add(new Line("hello") { Content = "Hello, I am Aria." });
+            manager.Lines.Add(new Line("greet_morning") { Content = "Lovely morning." });
+            manager.Lines.Add(new Line("greet_evening") { Content = "Quiet evening." });
+            manager.Lines.Add(new Line("hum") { Content = "Hmm hmm.", AudioClip = Tone("hum", 1f, 220f) });
+            var story = new Sequence("story");
+            story.Lines.AddRange(new[] { "hello", "{==1}", "{$$greet}", "{!!1}", "hum" });
+            manager.Sequences.Add(story);
+        }
+
+        /// <summary>
+        /// A mouth for one state: a TLips with an Animator and a blank placeholder controller.
+        /// </summary>
+        static void Mouth(TCharacter character, string state, bool canSpeak)
+        {
+            var mouth = new GameObject("Mouth " + state);
+            mouth.transform.SetParent(character.transform, false);
+            var lips = mouth.AddComponent<TLips>();
+            lips.activeState = state;
+            lips.canSpeak = canSpeak;
+            mouth.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "Mouth (placeholder)" };
+        }
+
+        /// <summary>
+        /// A blank placeholder voice: a plain tone that still has a level to follow.
+        /// </summary>
+        static AudioClip Tone(string name, float seconds, float frequency)
+        {
+            int samples = (int)(seconds * 48000);
+            AudioClip clip = AudioClip.Create(name, samples, 1, 48000, false);
+            var data = new float[samples];
+            for (int i = 0; i < samples; i++) data[i] = 0.5f * (float)Math.Sin(2 * Math.PI * frequency * i / 48000);
+            clip.SetData(data, 0);
+            return clip;
         }
 
         /// <summary>

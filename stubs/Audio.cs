@@ -111,7 +111,7 @@ namespace UnityEngine
                 _ => new FftSharp.Windows.Blackman(),
             };
             w.ApplyInPlace(values, false);
-            double[] magnitude = FftSharp.FFT.Magnitude(FftSharp.FFT.ForwardReal(values), true);
+            double[] magnitude = FftSharp.FFT.Magnitude(FftSharp.FFT.Forward(values), true);
             for (int i = 0; i < samples.Length; i++) samples[i] = (float)magnitude[i];
         }
 

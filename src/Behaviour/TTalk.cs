@@ -124,7 +124,7 @@ namespace Sollaren.Behaviour
             // Store the playback position before the mouth changes. Play() below restarts the
             // clip, so the time is set back after it.
             if (existedSource) time = existedSource.time;
-            if (createdSource) _ = createdSource.time;
+            if (createdSource) time = createdSource.time;
 
             // When no mouth matches the new state, the no-match case shows up as an empty
             // StateName. The first mouth in the list is used instead.
@@ -284,14 +284,36 @@ namespace Sollaren.Behaviour
 
             if (line.Immediately && isSpeaking) ResetAll(); //If requested, Reset all blendshape value to 0.
 
-            if (line.source == null)
-            {
-                SpeakQueue(() => ExecuteSpeak(line.Content, line.Immediately, false, null));
-                return;
-            }
-
-            SpeakQueue(() => ExecuteSpeak(line.Content, line.Immediately, true, line.source));
+            QueueLine(line, line.Immediately);
         }
+
+        /// <summary>
+        /// A line with a source speaks with it; one with only a clip plays the clip, synchronized,
+        /// in 2D when _2D is set, else 3D; any other line is spoken as text.
+        /// </summary>
+        private void QueueLine(Line line, bool immediately)
+        {
+            if (line.source != null)
+                SpeakQueue(() => ExecuteSpeak(line.Content, immediately, true, line.source));
+            else if (line.AudioClip != null)
+                SpeakQueue(() => ExecuteSpeak(line.Content, immediately, line.AudioClip, true, line._2D ? AudioMode._2D : AudioMode._3D));
+            else
+                SpeakQueue(() => ExecuteSpeak(line.Content, immediately, false, null));
+        }
+
+        private static string RemoveTags(string text)
+        {
+            var options = RegexOptions.Multiline;
+            string textNoLoops = Regex.Replace(text, @"(\{\=\=)(.*?)([\d])(\})", string.Empty, options);
+            textNoLoops = Regex.Replace(textNoLoops, @"(\{\!\!)(.*?)([\d])(\})", string.Empty, options);
+            textNoLoops = Regex.Replace(textNoLoops, @"(\{\*\*)(.*?)(\})", string.Empty, options);
+            return Regex.Replace(textNoLoops, @"(\{\~\~)(.*?)(\})", string.Empty, options);
+        }
+
+        /// <summary>
+        /// Where a tag that starts at rawIndex of the text stands in the text without tags.
+        /// </summary>
+        private static int TagPosition(string text, int rawIndex) => RemoveTags(text.Substring(0, rawIndex)).Length;
 
         /// <summary>
         /// Make the character to speak a sequence of lines provided by the TRIOManager class.
@@ -379,13 +401,7 @@ namespace Sollaren.Behaviour
                             Line randomLine = TRIOManager.Line_rnd(counter.Value);
                             if (randomLine != null)
                             {
-                                if (randomLine.source == null)
-                                {
-                                    SpeakQueue(() => ExecuteSpeak(randomLine.Content, immediately, false, null));
-                                    break;
-                                }
-
-                                SpeakQueue(() => ExecuteSpeak(randomLine.Content, immediately, true, randomLine.source));
+                                QueueLine(randomLine, immediately);
                                 break;
                             }
                         }
@@ -399,14 +415,7 @@ namespace Sollaren.Behaviour
                 }
                 else if(lineObj != null)
                 {
-                    if (lineObj.source == null)
-                    {
-                        SpeakQueue(() => ExecuteSpeak(lineObj.Content, immediately, false, null));
-                        continue;
-                    }
-
-                    SpeakQueue(() => ExecuteSpeak(lineObj.Content, immediately, true, lineObj.source));
-                    
+                    QueueLine(lineObj, immediately);
                 }
             }
         }
@@ -427,10 +436,7 @@ namespace Sollaren.Behaviour
 
             // The tags are removed so that only spoken letters reach the display events and the
             // per-letter shapes. The raw text is kept for locating pauses and screams.
-            string textNoLoops = Regex.Replace(text, @"(\{\=\=)(.*?)([\d])(\})", string.Empty, options);
-            textNoLoops = Regex.Replace(textNoLoops, @"(\{\!\!)(.*?)([\d])(\})", string.Empty, options);
-            textNoLoops = Regex.Replace(textNoLoops, @"(\{\*\*)(.*?)(\})", string.Empty, options);
-            textNoLoops = Regex.Replace(textNoLoops, @"(\{\~\~)(.*?)(\})", string.Empty, options); //Remove every syntax for the text to display
+            string textNoLoops = RemoveTags(text); //Remove every syntax for the text to display
 
             // A mouth that cannot speak is swapped for the first one that can, and all others are
             // hidden. BackupMouth restores the original once speaking ends.
@@ -495,9 +501,10 @@ namespace Sollaren.Behaviour
                 foreach (Match item in screamings)
                 {
                     // The lookbehind puts item.Index just after the three-character "{!!" prefix,
-                    // so Index - 3 is the position of the opening brace. In "Hi{!!2}" the match
-                    // index is 5 and the 1 is inserted at 2.
-                    blendList.Insert(item.Index - 3, 1f); //Shift the insert position by three
+                    // so Index - 3 is the opening brace in the raw text. The marker goes where that
+                    // brace stands in the text without tags, after the markers already inserted
+                    // before it: in "Hi{!!2}" the 1 is inserted at 2.
+                    blendList.Insert(TagPosition(text, item.Index - 3) + screamDurations.Count, 1f);
                     // The captured value is the text between the prefix and the closing brace,
                     // read as the scream length. Screams are dequeued in the same order they are
                     // inserted here.
@@ -508,9 +515,9 @@ namespace Sollaren.Behaviour
                 foreach (Match item in delays)
                 {
                     // Pause marker. -1.01 is below the -1 used for the closed mouth, so
-                    // FixedUpdate can tell it apart from a normal shape. Same Index - 3 shift as
-                    // above, for "{==".
-                    blendList.Insert(item.Index - 3, -1.01f); //Shift the insert position by three
+                    // FixedUpdate can tell it apart from a normal shape. Placed as above, after
+                    // the pauses and screams that come before it.
+                    blendList.Insert(TagPosition(text, item.Index - 3) + durations.Count + screamings.Count(m => m.Index < item.Index), -1.01f);
                     // Pause lengths are consumed in order, one for each -1.01 marker reached in
                     // FixedUpdate.
                     durations.Enqueue(float.Parse(item.Value));
@@ -575,10 +582,7 @@ namespace Sollaren.Behaviour
 
             var options = RegexOptions.Multiline;
 
-            string textNoLoops = Regex.Replace(text, @"(\{\=\=)(.*?)([\d])(\})", string.Empty, options);
-            textNoLoops = Regex.Replace(textNoLoops, @"(\{\!\!)(.*?)([\d])(\})", string.Empty, options);
-            textNoLoops = Regex.Replace(textNoLoops, @"(\{\*\*)(.*?)(\})", string.Empty, options);
-            textNoLoops = Regex.Replace(textNoLoops, @"(\{\~\~)(.*?)(\})", string.Empty, options); //Remove every syntax for the text to display
+            string textNoLoops = RemoveTags(text); //Remove every syntax for the text to display
 
             if (!currentMouth.Lips.canSpeak)
             {
@@ -631,14 +635,14 @@ namespace Sollaren.Behaviour
                 MatchCollection screamings = Regex.Matches(text, @"(?<=\{\!\!)(.*?)([\d])(?=\})", options);
                 foreach (Match item in screamings)
                 {
-                    blendList.Insert(item.Index - 3, 1f); //Shift the insert position by three
+                    blendList.Insert(TagPosition(text, item.Index - 3) + screamDurations.Count, 1f);
                     screamDurations.Enqueue(float.Parse(item.Value));
                 }
 
                 MatchCollection delays = Regex.Matches(text, @"(?<=\{\=\=)(.*?)([\d])(?=\})", options);
                 foreach (Match item in delays)
                 {
-                    blendList.Insert(item.Index - 3, -1.01f); //Shift the insert position by three
+                    blendList.Insert(TagPosition(text, item.Index - 3) + durations.Count + screamings.Count(m => m.Index < item.Index), -1.01f);
                     durations.Enqueue(float.Parse(item.Value));
                 }
 
@@ -910,13 +914,13 @@ namespace Sollaren.Behaviour
                 //current((Start))/destination((End))/speed of lerp/loop amount/loop type for lerp of two different values.
                 customValue.setValue(this, 
                     currentMouth.Lips.animator.GetFloat(TRIOSettings.SPEAKING_BLEND_PARAMETER_NAME), 
-                    currentMouthShape == -1.01f
+                    desiredMouthShape == -1.01f
                         ? -1.01f
                         : (desiredMouthShape == 1f ? 0.65f : desiredMouthShape), 
                     desiredMouthShape == 1f ? 0.7f : speedPerLetter, 
                     desiredMouthShape == 1f ? Mathf.RoundToInt(screamDurations.Dequeue() / 0.7f) : 1, 
                     LoopType.PingPong, 
-                    currentMouthShape == -1.01f ? durations.Dequeue() : 0f, 
+                    desiredMouthShape == -1.01f ? durations.Dequeue() : 0f, 
                     (x) => { 
                         currentMouth.Lips.animator.SetFloat(TRIOSettings.SPEAKING_BLEND_PARAMETER_NAME, x);
                     },
