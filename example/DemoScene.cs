@@ -30,6 +30,9 @@ namespace Sollaren.Example
             hat.SetActive(false);
             aria.Variables.Add(new Variable("GeneralHat") { Type = VariableType.Object, ObjectOverrideValue = hat });
             TCharacter borin = Character("npc1", "Borin", false, database, "Brave", "Anger", "Calm");
+            borin.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>().speed = 20f;
+            borin.gameObject.AddComponent<Demo.CharacterNavigate>();
+            Eyes(aria, borin.transform);
             Character("npc2", "Cato", false, database, "Cursed", "Blessed");
             Listener(borin);
             new GameObject("Listeners Demo").AddComponent<ListenersDemo>();
@@ -49,6 +52,7 @@ namespace Sollaren.Example
             database.Marks.Add(NewMark("Kind", IClass.Trait, "Warm to everyone.", positive: new[] { "Happy" }));
             database.Marks.Add(NewMark("Brave", IClass.Trait, "Faces what comes.", positive: new[] { "Courage" }));
             database.Marks.Add(NewMark("Insulted", IClass.Event, "Someone was rude.", influence: 3, duration: 8, positive: new[] { "Sad" },
+                triggerState: "Sad", threshold: 3,
                 console: new Console("if(Reason == \"Forgotten\")\nLog(\"[string:var=Name] has let the insult go.\")\n}", Console.CommandCondition.Removed)));
             database.Marks.Add(NewMark("Anger", IClass.Event, "Grows by the second.", influence: 2, influenceType: InfluenceType.Stackable,
                 increaseTimer: 2, positive: new[] { "Angry" }, triggerState: "Furious", threshold: 6,
@@ -110,6 +114,48 @@ namespace Sollaren.Example
             lips.activeState = state;
             lips.canSpeak = canSpeak;
             mouth.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "Mouth (placeholder)" };
+        }
+
+        /// <summary>
+        /// Two UI eyes with pupils that blink with sprites and follow the target; in the Sad state
+        /// they look down and blink slowly.
+        /// </summary>
+        static void Eyes(TCharacter character, Transform target)
+        {
+            Sprite open = Placeholder("eye open", 32), closed = Placeholder("eye closed", 32), pupil = Placeholder("pupil", 8);
+            var objects = new EyeObjects[2];
+            for (int i = 0; i < 2; i++)
+            {
+                var eye = new GameObject(i == 0 ? "Left Eye" : "Right Eye", typeof(RectTransform));
+                eye.transform.SetParent(character.transform, false);
+                eye.transform.localPosition = new Vector3(i == 0 ? -20 : 20, 0, 0);
+                eye.AddComponent<UnityEngine.UI.Image>().sprite = open;
+                var iris = new GameObject("Pupil", typeof(RectTransform));
+                iris.transform.SetParent(eye.transform, false);
+                iris.AddComponent<UnityEngine.UI.Image>().sprite = pupil;
+                objects[i] = new EyeObjects { EyeObject = eye.transform, PupilObject = iris.transform };
+            }
+            var eyes = character.gameObject.AddComponent<TEye>();
+            Engine.SetField(eyes, "pEyeObjs", objects);
+            Engine.SetField(eyes, "pTrack", true);
+            Engine.SetField(eyes, "rTarget", target);
+            Engine.SetField(eyes, "eyeRadius", 8f);
+            Engine.SetField(eyes, "blinkBehaviour", BlinkBehaviour.Sprite);
+            Engine.SetField(eyes, "pBlink", true);
+            Engine.SetField(eyes, "blinkTimer", 3f);
+            Engine.SetField(eyes, "blinkDuration", 0.2f);
+            eyes.closedEyeImg = closed;
+            eyes.eyeHarmony = new[] { new EyeHarmony("Sad", false, 8f, true, closed, 0.6f, 1.5f) };
+        }
+
+        /// <summary>
+        /// A blank placeholder sprite: missing art.
+        /// </summary>
+        static Sprite Placeholder(string name, int size)
+        {
+            Sprite sprite = Sprite.Create(new Texture2D(size, size), new Rect(0, 0, size, size), Vector2.zero);
+            sprite.name = name;
+            return sprite;
         }
 
         /// <summary>

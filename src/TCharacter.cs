@@ -1311,7 +1311,7 @@ namespace Sollaren
         {
             ExecuteBehaviour<TEye>((b) =>
             {
-                b.BlinkTimer = duration;
+                b.BlinkDuration = duration;
             });
         }
 
