@@ -29,25 +29,64 @@ namespace Sollaren.Example
             hat.AddComponent<MeshRenderer>();
             hat.SetActive(false);
             aria.Variables.Add(new Variable("GeneralHat") { Type = VariableType.Object, ObjectOverrideValue = hat });
-            TCharacter borin = Character("npc1", "Borin", false, database, "Brave", "Anger", "Calm");
-            borin.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>().speed = 20f;
-            borin.gameObject.AddComponent<Demo.CharacterNavigate>();
+            TCharacter borin = Cube("npc1", "Borin", database, -40, "Born Red", "Brave", "Anger", "Calm");
+            Cube("npc2", "Cato", database, 40, "Born Blue", "Cursed", "Blessed");
+            Cube("npc3", "Dara", database, -120, "Born Yellow");
+            Cube("npc4", "Eli", database, 120, "Born Pink");
+            Cube("npc5", "Fen", database, 0, "Born Green");
             Eyes(aria, borin.transform);
-            Character("npc2", "Cato", false, database, "Cursed", "Blessed");
             Listener(borin);
+            Zone("Market", new Vector3(-80, 0, -80));
+            Zone("Harbor", new Vector3(80, 0, 80));
+
             new GameObject("Listeners Demo").AddComponent<ListenersDemo>();
+            var jail = new GameObject("Jail");
+            jail.AddComponent<MeshRenderer>().sharedMaterial = new Material { name = "Bars", color = new Color(0.3f, 0.3f, 0.3f) };
+            jail.SetActive(false);
+            new GameObject("Random Events").AddComponent<RandomEvents>().jailSpriteObject = jail;
+            TRIOUI ui = Menu.Build(aria);
+            Menu.Button("Reload Scene", ui.mainMenu.transform, () => TRIOManager.Instance.LoadScene(0));
         }
 
-        static TRIODatabase Database()
+        /// <summary>
+        /// A cube character that walks about: its colour comes from its "Born ..." mark.
+        /// </summary>
+        static TCharacter Cube(string id, string name, TRIODatabase database, float x, params string[] defaultMarks)
+        {
+            TCharacter cube = Character(id, name, false, database, defaultMarks);
+            cube.transform.position = new Vector3(x, 0, 0);
+            cube.gameObject.AddComponent<MeshRenderer>();
+            cube.gameObject.AddComponent<BoxCollider>();
+            cube.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>().speed = 20f;
+            cube.gameObject.AddComponent<Demo.CharacterNavigate>();
+            cube.gameObject.AddComponent<Demo.CubeCharacter>();
+            return cube;
+        }
+
+        /// <summary>
+        /// A named trigger area: characters inside it are last seen there.
+        /// </summary>
+        static void Zone(string name, Vector3 center)
+        {
+            var zone = new GameObject(name);
+            zone.transform.position = center;
+            var area = zone.AddComponent<BoxCollider>();
+            area.isTrigger = true;
+            area.size = new Vector3(120, 10, 120);
+            zone.AddComponent<Demo.Zone>();
+        }
+
+        public static TRIODatabase Database()
         {
             TRIODatabase database = ScriptableObject.CreateInstance<TRIODatabase>();
             database.DebugMode = true;
-            database.States.Add(new IState("Happy", State.State));
-            database.States.Add(new IState("Sad", State.State));
-            database.States.Add(new IState("Angry", State.State));
-            database.States.Add(new IState("Furious", State.State));
-            database.States.Add(new IState("Command", State.State));
-            database.States.Add(new IState("Courage", State.Trait));
+            database.States[0].Description = "Nothing special.";
+            database.States.Add(new IState("Happy", State.State) { Description = "All smiles." });
+            database.States.Add(new IState("Sad", State.State) { Description = "Down today." });
+            database.States.Add(new IState("Angry", State.State) { Description = "Short fuse." });
+            database.States.Add(new IState("Furious", State.State) { Description = "Sees red." });
+            database.States.Add(new IState("Command", State.State) { Description = "Others follow." });
+            database.States.Add(new IState("Courage", State.Trait) { Description = string.Empty });
 
             database.Marks.Add(NewMark("Kind", IClass.Trait, "Warm to everyone.", positive: new[] { "Happy" }));
             database.Marks.Add(NewMark("Brave", IClass.Trait, "Faces what comes.", positive: new[] { "Courage" }));
@@ -63,6 +102,28 @@ namespace Sollaren.Example
             database.Marks.Add(NewMark("Good Commander", IClass.Trait, "Leads well.", influence: 5, positive: new[] { "Command" }));
             database.Marks.Add(NewMark("Chatty", IClass.Trait, "Talks at every chance.",
                 console: new Console("StartSequence(\"story\")", Console.CommandCondition.Achieved)));
+            database.Marks.Add(NewMark("Jailed", IClass.Event, "Locked up for a while.", duration: 10, negative: new[] { "Happy" },
+                console: new[]
+                {
+                    new Console("Chat(\"[string:var=Name] is thrown in jail.\")\nif([bool:var=IsPlayer] == true)\nTRIOMessage(\"JailedPlayer\")\n}", Console.CommandCondition.Achieved),
+                    new Console("if([bool:var=IsPlayer] == true)\nTRIOMessage(\"ReleasePlayerFromPrison\")\n}", Console.CommandCondition.Removed),
+                }));
+            database.Marks.Add(NewMark("Sick", IClass.Event, "Getting worse.", influence: 1, max: 4, influenceType: InfluenceType.Stackable, increaseTimer: 4,
+                negative: new[] { "Happy" }, console: new[]
+                {
+                    new Console("Chat(\"[string:var=Name] fell sick.\")", Console.CommandCondition.Achieved),
+                    new Console("if(IsMax)\nAddMark(\"Died\")\n}", Console.CommandCondition.InfluenceChanged),
+                }));
+            database.Marks.Add(NewMark("Married", IClass.Trait, "Shares a home.", influence: 2, positive: new[] { "Happy" }));
+            database.Marks.Add(NewMark("Died", IClass.Trait, "Gone.", console: new Console(
+                "SetVariable(bool,[Death], true)\nChat(\"[string:var=Name] has died.\")\nif(Marked(\"Married\"))\nTRIOMessage(\"DeadSpouse\")\n}",
+                Console.CommandCondition.Achieved)));
+            database.Marks.Add(NewMark("Born Red", IClass.Trait, "Born under a red sky."));
+            database.Marks.Add(NewMark("Born Blue", IClass.Trait, "Born by the sea."));
+            database.Marks.Add(NewMark("Born Yellow", IClass.Trait, "Born at noon."));
+            database.Marks.Add(NewMark("Born Pink", IClass.Trait, "Born at dawn."));
+            database.Marks.Add(NewMark("Born Green", IClass.Trait, "Born in the woods."));
+            database.Marks.Add(NewMark("Last Seen At", IClass.Event, "Nowhere yet."));
             database.Marks.Add(NewMark("Cursed", IClass.Trait, "No blessing takes.", blocks: new[] { "Blessed" }));
             database.Marks.Add(NewMark("Blessed", IClass.Trait, "Luck follows.", positive: new[] { "Happy" }));
 
@@ -70,6 +131,8 @@ namespace Sollaren.Example
             database.Variables.Add(new Variable("IsPlayer") { Type = VariableType.Bool });
             database.Variables.Add(new Variable("Death") { Type = VariableType.Bool });
             database.Variables.Add(new Variable("GeneralHat") { Type = VariableType.Object });
+            database.Variables.Add(new Variable("Gold") { Type = VariableType.Int, IntValue = 10 });
+            database.Variables.Add(new Variable("Speed") { Type = VariableType.Float, FloatValue = 1.5f });
             return database;
         }
 

@@ -54,8 +54,16 @@ namespace Sollaren.Example
                 case "show":
                     Screen.Show();
                     break;
+                case "click":
+                    Pointer.Click(argument);
+                    Engine.Frame(FrameTime);
+                    break;
+                case "type":
+                    Pointer.Type(argument);
+                    Engine.Frame(FrameTime);
+                    break;
                 default:
-                    throw new ArgumentException($"unknown command '{parts[0]}' (wait SECONDS, key NAME, hold NAME, release NAME, show)");
+                    throw new ArgumentException($"unknown command '{parts[0]}' (wait SECONDS, key NAME, hold NAME, release NAME, show, click TEXT, type TEXT)");
             }
         }
 

@@ -818,6 +818,7 @@ namespace Sollaren
 
         void CreateTraitContent(Mark mark)
         {
+            noTraitLabel.SetActive(false);
             var content = Instantiate(traitContent.gameObject, traitContent.transform.parent).GetComponent<MarkContent>();
             content.Setup(mark);
             content.gameObject.SetActive(true);
@@ -851,6 +852,7 @@ namespace Sollaren
 
         void CreateEventContent(Mark mark)
         {
+            noEventLabel.SetActive(false);
             var content = Instantiate(eventContent.gameObject, eventContent.transform.parent).GetComponent<MarkContent>();
             content.Setup(mark);
             content.gameObject.SetActive(true);

@@ -66,22 +66,10 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Loads the scene of that build index: objects not kept by DontDestroyOnLoad are destroyed.
-        /// Inside a frame the load waits for the frame's end, as in Unity.
+        /// Loads the scene of that build index at the start of the next frame, as in Unity: objects
+        /// not kept by DontDestroyOnLoad are destroyed, then the scene is built.
         /// </summary>
-        public static void LoadScene(int index)
-        {
-            if (phase != Phase.Idle)
-            {
-                pendingScene = index;
-                return;
-            }
-            foreach (GameObject root in roots.ToList())
-            {
-                if (!root.keptOnLoad) DestroyNow(root);
-            }
-            Build(Scenes[index]);
-        }
+        public static void LoadScene(int index) => pendingScene = index;
 
         /// <summary>
         /// Sets a serialized field as a scene file would, whatever its access.
@@ -117,6 +105,15 @@ namespace UnityEngine
         /// </summary>
         public static void Frame(float dt)
         {
+            if (pendingScene >= 0)
+            {
+                foreach (GameObject root in roots.ToList())
+                {
+                    if (!root.keptOnLoad) DestroyNow(root);
+                }
+                Build(Scenes[pendingScene]);
+                pendingScene = -1;
+            }
             Time.Advance(dt);
             phase = Phase.Start;
             RunStarts();
@@ -153,12 +150,6 @@ namespace UnityEngine
             }
             Input.EndFrame();
             phase = Phase.Idle;
-            if (pendingScene >= 0)
-            {
-                int index = pendingScene;
-                pendingScene = -1;
-                LoadScene(index);
-            }
         }
 
         /// <summary>

@@ -194,7 +194,7 @@ namespace UnityEngine
         {
             if (!gameObject.activeInHierarchy)
             {
-                Debug.LogError($"Coroutine couldn't be started because the the game object '{name}' is inactive!");
+                Debug.LogError($"Coroutine couldn't be started because the game object '{name}' is inactive!");
                 return null;
             }
             return Engine.StartCoroutine(this, routine);
@@ -249,6 +249,7 @@ namespace UnityEngine
         public Transform root => parentTransform is null ? this : parentTransform.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
+        public bool IsChildOf(Transform parent) => this == parent || (parentTransform is not null && parentTransform.IsChildOf(parent));
         public int GetSiblingIndex() => parentTransform is null ? Engine.roots.IndexOf(gameObject) : parentTransform.children.IndexOf(this);
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);

@@ -38,6 +38,11 @@ namespace TMPro
         public const float LineHeight = 20f;
 
         public string text { get => m_text; set => m_text = value ?? string.Empty; }
+
+        /// <summary>
+        /// The text as shown: its rich-text tags removed.
+        /// </summary>
+        public string GetParsedText() => tag.Replace(m_text, string.Empty);
         public void SetText(string sourceText) => text = sourceText;
 
         public float alpha

@@ -53,6 +53,7 @@ namespace Sollaren.Tests
             TRIODatabase database = ScriptableObject.CreateInstance<TRIODatabase>();
             database.DebugMode = true;
             database.States.AddRange(states);
+            database.States.ForEach(s => s.Description ??= string.Empty);
             return database;
         }
 
