@@ -224,7 +224,7 @@ namespace Sollaren.Example
         /// <summary>
         /// A blank placeholder voice: a plain tone that still has a level to follow.
         /// </summary>
-        static AudioClip Tone(string name, float seconds, float frequency)
+        public static AudioClip Tone(string name, float seconds, float frequency)
         {
             int samples = (int)(seconds * 48000);
             AudioClip clip = AudioClip.Create(name, samples, 1, 48000, false);

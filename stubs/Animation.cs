@@ -9,7 +9,7 @@ namespace UnityEngine
 
     public class RuntimeAnimatorController : Object { }
 
-    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+    public enum AnimatorControllerParameterType { Float = 1, Bool = 4, Trigger = 9 }
 
     public class AnimatorControllerParameter
     {
@@ -48,8 +48,6 @@ namespace UnityEngine
             triggers.Add(name);
             pendingTriggers.Add(this);
         }
-
-        public void ResetTrigger(string name) => triggers.Remove(name);
 
         internal static void EndFrame()
         {

@@ -35,12 +35,6 @@ namespace UnityEngine
             return true;
         }
 
-        public bool GetData(float[] values, int offsetSamples)
-        {
-            Array.Copy(data, offsetSamples * channels, values, 0, Math.Min(values.Length, data.Length - offsetSamples * channels));
-            return true;
-        }
-
         internal float Sample(int index, int channel) => index >= 0 && index < samples ? data[index * channels + Math.Min(channel, channels - 1)] : 0f;
     }
 

@@ -15,8 +15,6 @@ namespace UnityEngine.Events
     {
         internal readonly List<Delegate> calls = new List<Delegate>();
 
-        public void RemoveAllListeners() => calls.Clear();
-
         internal UnityEventBase Copy()
         {
             var copy = (UnityEventBase)Activator.CreateInstance(GetType());

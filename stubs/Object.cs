@@ -48,8 +48,6 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject.keptOnLoad = true;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             if (original is GameObject go) return (T)(Object)Engine.Clone(go, parent);
@@ -68,8 +66,6 @@ namespace UnityEngine
         internal bool keptOnLoad;
         bool active = true;
 
-        public GameObject() : this("New Game Object") { }
-
         /// <summary>
         /// typeof(RectTransform) among the components gives the object a RectTransform, as in Unity.
         /// </summary>
@@ -87,7 +83,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && !dying && !destroyed && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
 
@@ -138,15 +133,6 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
             Array.ConvertAll(GetComponentsInChildren(typeof(T), includeInactive), c => (T)(object)c);
-
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                if (t.gameObject.TryGetComponent(out T c)) return c;
-            }
-            return default;
-        }
     }
 
     public class Component : Object
@@ -161,7 +147,6 @@ namespace UnityEngine
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => gameObject.GetComponentsInChildren(type, includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component
@@ -204,8 +189,6 @@ namespace UnityEngine
         {
             if (routine != null) routine.done = true;
         }
-
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public class ScriptableObject : Object
@@ -250,7 +233,6 @@ namespace UnityEngine
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public bool IsChildOf(Transform parent) => this == parent || (parentTransform is not null && parentTransform.IsChildOf(parent));
-        public int GetSiblingIndex() => parentTransform is null ? Engine.roots.IndexOf(gameObject) : parentTransform.children.IndexOf(this);
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
 

@@ -19,8 +19,6 @@ namespace UnityEngine
         public static float deltaTime => inFixedStep ? fixedDeltaTime : delta;
         public static float unscaledDeltaTime { get; private set; }
         public static float time => (float)timeD;
-        public static float unscaledTime => (float)realtimeD;
-        public static float realtimeSinceStartup => (float)realtimeD;
         public static int frameCount { get; private set; }
 
         internal static void Advance(float dt)
@@ -118,7 +116,6 @@ namespace UnityEngine
         public static string StripTags(string text) => tags.Replace(text, string.Empty);
 
         public static void Log(object message) => Write(message, LogType.Log);
-        public static void LogWarning(object message) => Write(message, LogType.Warning);
         public static void LogError(object message) => Write(message, LogType.Error);
         public static void LogException(Exception exception) => Write($"{exception.GetType().Name}: {exception.Message}\n{exception.StackTrace}", LogType.Exception);
 
@@ -157,28 +154,17 @@ namespace UnityEngine
 
     public sealed class HeaderAttribute : PropertyAttribute
     {
-        public readonly string header;
-
-        public HeaderAttribute(string header) => this.header = header;
+        public HeaderAttribute(string header) { }
     }
 
     public sealed class SpaceAttribute : PropertyAttribute
     {
-        public readonly float height;
-
-        public SpaceAttribute(float height) => this.height = height;
+        public SpaceAttribute(float height) { }
     }
 
     public sealed class RangeAttribute : PropertyAttribute
     {
-        public readonly float min;
-        public readonly float max;
-
-        public RangeAttribute(float min, float max)
-        {
-            this.min = min;
-            this.max = max;
-        }
+        public RangeAttribute(float min, float max) { }
     }
 
     public sealed class TextAreaAttribute : PropertyAttribute { }

@@ -11,19 +11,15 @@ namespace TMPro
     public struct TMP_LinkInfo
     {
         internal string id;
-        internal string linkText;
         public int linkTextfirstCharacterIndex;
         public int linkTextLength;
 
         public string GetLinkID() => id;
-        public string GetLinkText() => linkText;
     }
 
     public class TMP_TextInfo
     {
         public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
-        public int linkCount;
-        public int characterCount;
     }
 
     public class TMP_Text : Graphic
@@ -52,7 +48,7 @@ namespace TMPro
         }
 
         /// <summary>
-        /// The characters shown, the links and where each link's text starts among them.
+        /// The links and where each link's text starts among the characters shown.
         /// </summary>
         public TMP_TextInfo textInfo
         {
@@ -74,14 +70,7 @@ namespace TMPro
                         links.Add(link);
                     }
                 }
-                string plain = tag.Replace(m_text, string.Empty);
-                for (int i = 0; i < links.Count; i++)
-                {
-                    TMP_LinkInfo l = links[i];
-                    l.linkText = plain.Substring(l.linkTextfirstCharacterIndex, l.linkTextLength);
-                    links[i] = l;
-                }
-                return new TMP_TextInfo { linkInfo = links.ToArray(), linkCount = links.Count, characterCount = visible + m_text.Length - last };
+                return new TMP_TextInfo { linkInfo = links.ToArray() };
             }
         }
     }

@@ -163,6 +163,5 @@ namespace UnityEngine
         /// </summary>
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)generator.NextDouble() * (maxInclusive - minInclusive);
 
-        public static float value => (float)generator.NextDouble();
     }
 }

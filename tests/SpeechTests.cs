@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Sollaren.Behaviour;
+using Sollaren.Example;
 using UnityEngine;
 using UnityEngine.Events;
 using Xunit;
@@ -21,6 +23,7 @@ namespace Sollaren.Tests
 
             public Animator Animator(string state) => Mouths[state].animator;
             public float Blend => Talk.currentMouth.Lips.animator.GetFloat("TrioBlend");
+            public string Shown => string.Join(",", Mouths.Where(m => m.Value.gameObject.activeSelf).Select(m => m.Key));
             public bool Speaking => Talk.currentMouth.Lips.animator.GetBool("TrioSpeaking");
         }
 
@@ -53,15 +56,7 @@ namespace Sollaren.Tests
 
         static TRIODatabase Database() => World.Reset(new IState("Sad", State.State), new IState("Happy", State.State), new IState("Calm", State.State));
 
-        public static AudioClip Tone(string name, float seconds, float frequency = 440f)
-        {
-            int samples = (int)(seconds * 48000);
-            AudioClip clip = AudioClip.Create(name, samples, 1, 48000, false);
-            var data = new float[samples];
-            for (int i = 0; i < samples; i++) data[i] = 0.5f * (float)Math.Sin(2 * Math.PI * frequency * i / 48000);
-            clip.SetData(data, 0);
-            return clip;
-        }
+        static AudioClip Tone(string name, float seconds) => DemoScene.Tone(name, seconds, 440f);
 
         static void AssertNoExceptions() => Assert.DoesNotContain(World.Logs, l => l.Contains("Exception"));
 
@@ -193,8 +188,7 @@ namespace Sollaren.Tests
             World.Run(0.1f);
 
             AudioSource voice = t.Mouths["Happy"].transform.GetChild(0).GetComponent<AudioSource>();
-            Assert.True(t.Mouths["Happy"].gameObject.activeSelf);
-            Assert.False(t.Mouths["Normal"].gameObject.activeSelf);
+            Assert.Equal("Happy", t.Shown);
             Assert.InRange(voice.time, 0.55f, 0.65f);
         }
 
@@ -245,27 +239,22 @@ namespace Sollaren.Tests
         public void EachStateShowsItsMouthAndAMouthThatCannotSpeakLendsTheWordsToOneThatCan()
         {
             Talker t = Build(Database());
-            Assert.True(t.Mouths["Normal"].gameObject.activeSelf);
-            Assert.False(t.Mouths["Happy"].gameObject.activeSelf);
+            Assert.Equal("Normal", t.Shown);
 
             t.Character.ChangeState("Sad");
             World.Run(0.1f);
-            Assert.True(t.Mouths["Sad"].gameObject.activeSelf);
-            Assert.False(t.Mouths["Normal"].gameObject.activeSelf);
+            Assert.Equal("Sad", t.Shown);
 
             t.Character.Speak("Hi");
             World.Run(0.1f);
-            Assert.True(t.Mouths["Normal"].gameObject.activeSelf);
-            Assert.False(t.Mouths["Sad"].gameObject.activeSelf);
+            Assert.Equal("Normal", t.Shown);
             Assert.True(t.Mouths["Normal"].IsSpeaking);
             World.Run(1f);
-            Assert.True(t.Mouths["Sad"].gameObject.activeSelf);
-            Assert.False(t.Mouths["Normal"].gameObject.activeSelf);
+            Assert.Equal("Sad", t.Shown);
 
             t.Character.ChangeState("Calm");
             World.Run(0.1f);
-            Assert.True(t.Mouths["Normal"].gameObject.activeSelf);
-            Assert.False(t.Mouths["Sad"].gameObject.activeSelf);
+            Assert.Equal("Normal", t.Shown);
         }
 
         [Fact]

@@ -123,6 +123,11 @@ namespace Sollaren.Tests
             Key(KeyCode.M);
             Assert.Equal(MenuState.Closed, ui.menuState);
             Assert.Equal(new[] { "open", "close", "open", "close", "open", "close", "open", "close" }, seen);
+
+            ui.characterListKey = new TRIOKey { key = KeyCode.Tab, button = "Nope" };
+            Engine.Frame(World.Step);
+            Assert.Equal(MenuState.Closed, ui.menuState);
+            Assert.Contains(World.Logs, l => l.Contains("Button Name not found.") && l.Contains("Input Button Nope is not setup."));
         }
 
         [Fact]
@@ -300,7 +305,7 @@ namespace Sollaren.Tests
                 button = Menu.Button("Press", null, () => seen.Add("click"));
                 button.GetComponent<Image>().sprite = normal;
                 click = button.gameObject.AddComponent<AudioSource>();
-                click.clip = SpeechTests.Tone("click", 1f);
+                click.clip = DemoScene.Tone("click", 1f, 440f);
                 Engine.SetField(button, "enterSprite", hover);
                 Engine.SetField(button, "oneClick", true);
                 button.clickDelay = 0.5f;

@@ -301,6 +301,9 @@ namespace Sollaren.Behaviour
                 SpeakQueue(() => ExecuteSpeak(line.Content, immediately, false, null));
         }
 
+        /// <summary>
+        /// The text without its pause, scream, mark and state tags.
+        /// </summary>
         private static string RemoveTags(string text)
         {
             var options = RegexOptions.Multiline;
