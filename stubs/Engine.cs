@@ -57,12 +57,7 @@ namespace UnityEngine
             building = true;
             try { build(); }
             finally { building = false; }
-            var scripts = new List<Behaviour>();
-            foreach (GameObject root in roots.ToList())
-            {
-                Walk(root, go => go.activeInHierarchy, go => scripts.AddRange(go.components.OfType<Behaviour>().Where(b => !b.awoken)));
-            }
-            foreach (Behaviour b in scripts.OrderBy(b => ExecutionOrder(b.GetType()))) Awaken(b);
+            foreach (Behaviour b in Scripts().Where(b => !b.awoken)) Awaken(b);
         }
 
         /// <summary>
@@ -100,8 +95,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// One frame: Start, FixedUpdate steps, Update, resumed coroutines, end-of-frame coroutines,
-        /// then destroys and a pending scene load.
+        /// One frame: a pending scene load, Start, FixedUpdate steps, Update, resumed coroutines,
+        /// LateUpdate, end-of-frame coroutines, then the destroys that are due.
         /// </summary>
         public static void Frame(float dt)
         {
