@@ -19,6 +19,7 @@ namespace UnityEngine
         static readonly List<(Object target, double due)> destroys = new List<(Object, double)>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static readonly Dictionary<Type, FieldInfo[]> fields = new Dictionary<Type, FieldInfo[]>();
+        static readonly Dictionary<Type, int> orders = new Dictionary<Type, int>();
         static bool building;
         static Phase phase;
         static double fixedTime;
@@ -162,7 +163,11 @@ namespace UnityEngine
             foreach (Transform child in go.transform.children.ToList()) Walk(child.gameObject, enter, visit);
         }
 
-        static int ExecutionOrder(Type t) => t.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+        static int ExecutionOrder(Type t)
+        {
+            if (!orders.TryGetValue(t, out int order)) orders[t] = order = t.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+            return order;
+        }
 
         static List<Behaviour> Scripts()
         {
