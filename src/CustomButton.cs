@@ -67,6 +67,7 @@ public class CustomButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
 
         onClick.Invoke();
         StartCoroutine(RunDelay(clickDelay));
+        if (oneClick) { clicked = true; }
 
         if (source == null)
         {
@@ -74,7 +75,6 @@ public class CustomButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
         }
 
         source.Play();
-        if (oneClick) { clicked = true; }
     }
 
     IEnumerator RunDelay(float delay)

@@ -155,7 +155,8 @@ namespace Sollaren
             var character2 = SelectRandomAliveCharacters();
             // Range's int upper bound is exclusive, giving 0 to 3; cases 1 and 2 both marry, so
             // marriage has a 2 in 4 chance.
-            switch (Random.Range(0, 4))
+            // With no one alive there is no character to give an event to.
+            switch (character == null ? -1 : Random.Range(0, 4))
             {
                 case 0:
                     //Event 1: Jailed
@@ -190,8 +191,8 @@ namespace Sollaren
                     aliveCharacters.Add(c);
                 }
             }
-            // Throws if every character is dead, as Range(0, 0) gives 0 on an empty list.
-            var character = aliveCharacters[Random.Range(0, aliveCharacters.Count)];
+            // Null if every character is dead.
+            var character = aliveCharacters.Count > 0 ? aliveCharacters[Random.Range(0, aliveCharacters.Count)] : null;
             return character;
         }
 

@@ -76,7 +76,7 @@ namespace Sollaren
                 }
                 else
                 {
-                    TRIOEditor.Log($"Undefined state returned. {TRIOEditor.Color((string)value, "red")}", TLog.Error, gameObject);
+                    TRIOEditor.Log($"Undefined state returned. {TRIOEditor.Color(value?.Name, "red")}", TLog.Error, gameObject);
                 }
             }
         }
@@ -718,13 +718,14 @@ namespace Sollaren
         /// </summary>
         public void ReloadSave()
         {
-            // Only events are raised here. Destroying and recreating the character is left to the
-            // manager.
+            // Only events are raised here and the removed marks' triggers dropped. Destroying and
+            // recreating the character is left to the manager.
             foreach (Mark t in Marks)
             {
                 _onRemoveMark?.Invoke(t, Reason.Reload);
             }
             TRIOManager.Instance.DestroyCharacter(this, true);
+            Triggers.Clear();
         }
         #endregion
 

@@ -326,6 +326,7 @@ namespace Sollaren
         /// </summary>
         void LoadTraits()
         {
+            traitContents.Clear();
             var traits = currentCharacter.Marks.FindAll(m => m.Class == IClass.Trait);
             if (traits.Count > 0)
             {
@@ -353,6 +354,7 @@ namespace Sollaren
 
         void LoadEvents()
         {
+            eventContents.Clear();
             var events = currentCharacter.Marks.FindAll(m => m.Class == IClass.Event);
             if (events.Count > 0)
             {

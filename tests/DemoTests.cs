@@ -78,6 +78,13 @@ namespace Sollaren.Tests
             Assert.InRange(TRIOUtils.Coroutines["RandomEvents"].delay, 4f, 12f);
             Assert.InRange(events.Count, 3, 30);
             Assert.Contains(town.Chat, l => l.Contains("thrown in jail") || l.Contains("fell sick") || l.Contains(" married "));
+
+            TRIOManager.Instance.Characters.ForEach(c => c.SetVariable("Death", true));
+            events.Clear();
+            World.Logs.Clear();
+            World.Run(13f);
+            Assert.Empty(events);
+            Assert.DoesNotContain(World.Logs, l => l.Contains("Exception"));
         }
 
         [Fact]

@@ -18,6 +18,7 @@ namespace Sollaren.Tests
             database.Marks.Add(World.NewMark("Calm", influence: 5, suppresses: new[] { "Doubt" }));
             database.Marks.Add(World.NewMark("Doubt"));
             database.Marks.Add(World.NewMark("Joy"));
+            database.Marks.Add(World.NewMark("Shock", triggerState: "Happy"));
             database.Variables.Add(new Variable("Gold") { Type = VariableType.Int, IntValue = 5 });
             database.Variables.Add(new Variable("Title") { Type = VariableType.String, StringValue = "Sir" });
             return database;
@@ -86,8 +87,8 @@ namespace Sollaren.Tests
             TRIOManager.TSaveSystem_LoadRegister(() => events.Add("load"));
             hero.RemoveMark("Fear");
             hero.AddMark("Joy");
+            hero.AddMark("Shock");
             hero.SetVariable("Gold", 1);
-            hero.ChangeState("Normal");
             friend.ResetTemporaryState();
             World.Run(0.1f);
             events.Clear();
@@ -95,8 +96,8 @@ namespace Sollaren.Tests
             TRIOSaveSystem.Load();
             World.Run(0.1f);
 
-            Assert.Equal(new[] { "Kind", "Calm", "Doubt", "Joy" }, events.GetRange(0, 4).ConvertAll(e => e.Replace(" Reload", "")));
-            Assert.Equal(new[] { "character hero", "character friend", "load", "loaded Calm", "loaded Fear", "loaded Kind", "loaded Doubt" }, events.GetRange(4, 7));
+            Assert.Equal(new[] { "Kind", "Calm", "Doubt", "Joy", "Shock" }, events.GetRange(0, 5).ConvertAll(e => e.Replace(" Reload", "")));
+            Assert.Equal(new[] { "character hero", "character friend", "load", "loaded Calm", "loaded Fear", "loaded Kind", "loaded Doubt" }, events.GetRange(5, 7));
             Assert.Equal(new[] { "Fear", "Kind", "Calm", "Doubt" }, hero.Marks.ConvertAll(m => m.Name));
             Mark fear = hero.GetMark("Fear");
             Assert.Equal(4, fear.Influence);

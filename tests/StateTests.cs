@@ -95,6 +95,14 @@ namespace Sollaren.Tests
             World.Run(0.3f);
             Assert.Equal("Sad", hero.CurrentState.Name);
 
+            World.Logs.Clear();
+            hero.ChangeState("Nowhere");
+            hero.TemporaryState("Nowhere", 0.1f);
+            World.Run(0.05f);
+            Assert.Equal("Sad", hero.CurrentState.Name);
+            Assert.Equal(2, World.Logs.FindAll(l => l.EndsWith("Undefined state returned. ")).Count);
+            World.Run(0.1f);
+
             hero.TemporaryState("Happy", 0.5f);
             Assert.Equal("Happy", hero.CurrentState.Name);
             World.Run(0.6f);

@@ -197,12 +197,18 @@ namespace Sollaren.Tests
             game["amy"].AddMark("Nap");
             Engine.Frame(World.Step);
             Assert.False(game.Ui.noEventLabel.activeSelf);
+            game["amy"].RemoveMark("Nap");
+            Engine.Frame(World.Step);
+            Assert.True(game.Ui.noEventLabel.activeSelf);
+            game["amy"].AddMark("Nap");
             game["amy"].AddMark("Kind");
             game.Ui.SelectCharacter(game["amy"]);
             TRIOSaveSystem.Save();
             game["amy"].RemoveMark("Nap");
             game["amy"].RemoveMark("Kind");
             Engine.Frame(World.Step);
+            Assert.True(game.Ui.noEventLabel.activeSelf);
+            Assert.True(game.Ui.noTraitLabel.activeSelf);
             TRIOSaveSystem.Load();
             Engine.Frame(World.Step);
             Assert.Contains("Nap", game.Texts(game.Ui.stateMenu));
@@ -298,7 +304,7 @@ namespace Sollaren.Tests
             var seen = new List<string>();
             Sprite normal = Sprite.Create(new Texture2D(10, 10), new Rect(0, 0, 10, 10), Vector2.zero);
             Sprite hover = Sprite.Create(new Texture2D(20, 20), new Rect(0, 0, 20, 20), Vector2.zero);
-            CustomButton button = null;
+            CustomButton button = null, silent = null;
             AudioSource click = null;
             Engine.Build(() =>
             {
@@ -312,6 +318,8 @@ namespace Sollaren.Tests
                 button.onClickDelay.AddListener(() => seen.Add("later"));
                 button.onHover.AddListener(() => seen.Add("hover"));
                 button.onExit.AddListener(() => seen.Add("exit"));
+                silent = Menu.Button("Quiet", null, () => seen.Add("quiet"));
+                Engine.SetField(silent, "oneClick", true);
             });
             var data = new PointerEventData(null);
 
@@ -324,8 +332,10 @@ namespace Sollaren.Tests
             Pointer.Click("Press");
             Assert.True(click.isPlaying);
             Pointer.Click("Press");
+            Pointer.Click("Quiet");
+            Pointer.Click("Quiet");
             World.Run(0.6f);
-            Assert.Equal(new[] { "hover", "exit", "hover", "click", "exit", "hover", "exit", "later" }, seen);
+            Assert.Equal(new[] { "hover", "exit", "hover", "click", "exit", "hover", "exit", "quiet", "later" }, seen);
         }
     }
 }
