@@ -45,7 +45,7 @@ namespace Sollaren.Example
             jail.SetActive(false);
             new GameObject("Random Events").AddComponent<RandomEvents>().jailSpriteObject = jail;
             TRIOUI ui = Menu.Build(aria);
-            Menu.Button("Reload Scene", ui.mainMenu.transform, () => TRIOManager.Instance.LoadScene(0));
+            Menu.Button("Reload Scene", ui.mainMenu.transform, () => { ui.Close(); TRIOManager.Instance.LoadScene(0); });
         }
 
         /// <summary>

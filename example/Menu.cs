@@ -25,6 +25,7 @@ namespace Sollaren.Example
             ui.saveKey = new TRIOKey { key = KeyCode.F5 };
             ui.loadKey = new TRIOKey { key = KeyCode.F9 };
             ui.expandChatKey = new TRIOKey { key = KeyCode.C };
+            ui.pauseOnMenu = true;
             ui.pageSound = Sound("page");
             ui.saveSound = Sound("save");
             ui.messageSound = Sound("message");
@@ -50,9 +51,11 @@ namespace Sollaren.Example
             ui.stateMenu = Node("Events Page", root.transform);
             ui.eventContent = MarkRow(Template("Event Row", Node("Event List", ui.stateMenu.transform).transform));
             ui.noEventLabel = Text("No Events", ui.stateMenu.transform, "no events").gameObject;
+            Button("Traits", ui.stateMenu.transform, ui.OpenTraitsMenu);
             ui.traitMenu = Node("Traits Page", root.transform);
             ui.traitContent = MarkRow(Template("Trait Row", Node("Trait List", ui.traitMenu.transform).transform));
             ui.noTraitLabel = Text("No Traits", ui.traitMenu.transform, "no traits").gameObject;
+            Button("Events", ui.traitMenu.transform, ui.OpenEventsMenu);
 
             ui.rightMenu = Node("Right Menu", root.transform);
             ui.characterNameField = Text("Character Name", ui.rightMenu.transform, string.Empty);
@@ -83,14 +86,15 @@ namespace Sollaren.Example
         }
 
         /// <summary>
-        /// A main-menu button: a CustomButton with an image and a label.
+        /// A menu button: a CustomButton with an image and a label. The action runs on onClickDelay,
+        /// after a clickDelay of 0, so the button is still active when its delay starts.
         /// </summary>
         public static CustomButton Button(string label, Transform parent, UnityAction onClick)
         {
             GameObject button = Node(label + " Button", parent);
             button.AddComponent<Image>();
             var custom = button.AddComponent<CustomButton>();
-            custom.onClick.AddListener(onClick);
+            custom.onClickDelay.AddListener(onClick);
             Text("Label", button.transform, label);
             return custom;
         }

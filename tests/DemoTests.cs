@@ -238,29 +238,29 @@ namespace Sollaren.Tests
         }
 
         [Fact]
-        public void LoadSceneRebuildsTheCharactersAndKeepsOneManager()
+        public void TheReloadSceneButtonRebuildsTheCharactersKeepsOneManagerAndResumesTime()
         {
-            TRIODatabase database = World.Reset();
-            Engine.Scenes.Add(() =>
-            {
-                World.Manager(database);
-                World.Character("hero");
-            });
+            Object.DestroyImmediate(World.Reset());
+            Engine.Scenes.Add(DemoScene.Build);
             Engine.LoadScene(0);
             Engine.Frame(World.Step);
             TRIOManager manager = TRIOManager.Instance;
-            TCharacter hero = manager.Characters[0];
+            TCharacter aria = manager.Characters[0];
 
-            manager.LoadScene(0);
+            Engine.PressKey(KeyCode.Escape);
+            Engine.Frame(World.Step);
+            Assert.Equal(0f, Time.timeScale);
+            Pointer.Click("Reload Scene");
             Engine.Frame(World.Step);
             World.Run(0.1f);
 
             Assert.Same(manager, TRIOManager.Instance);
-            Assert.True(hero == null);
-            Assert.Single(manager.Characters);
-            Assert.NotSame(hero, manager.Characters[0]);
-            Assert.True(manager.Characters[0].Marks.Count == 0 && manager.Characters[0].CurrentState.Name == "Normal");
-            Assert.Equal(new[] { "Manager", "hero" }, Engine.Roots().Select(r => r.name));
+            Assert.True(aria == null);
+            Assert.Equal(6, manager.Characters.Count);
+            Assert.Equal("Aria", manager.Characters[0].GetVariable<string>("Name"));
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Single(Engine.Roots(), r => r.GetComponent<TRIOManager>() != null);
+            Assert.DoesNotContain(World.Logs, l => l.Contains("couldn't be started"));
         }
     }
 }

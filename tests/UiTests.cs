@@ -63,7 +63,6 @@ namespace Sollaren.Tests
                     game.Characters[name.ToLower()] = c;
                 }
                 game.Ui = Menu.Build(names.Length > 0 && game.Characters.ContainsKey("bob") ? game["bob"] : null);
-                game.Ui.pauseOnMenu = true;
                 setup?.Invoke(game.Ui);
             });
             Engine.Frame(World.Step);
@@ -107,6 +106,16 @@ namespace Sollaren.Tests
             Assert.Equal(new[] { ui.characterMenu }, Pages(ui));
             Key(KeyCode.Tab);
             Assert.Equal(MenuState.Closed, ui.menuState);
+            Key(KeyCode.Escape);
+            Pointer.Click("Characters");
+            Engine.Frame(World.Step);
+            Assert.Equal(new[] { ui.characterMenu }, Pages(ui));
+            Key(KeyCode.Backspace);
+            Pointer.Click("Close");
+            Engine.Frame(World.Step);
+            Assert.Equal(MenuState.Closed, ui.menuState);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.DoesNotContain(World.Logs, l => l.Contains("couldn't be started"));
 
             Key(KeyCode.M);
             Assert.Equal(MenuState.Events, ui.menuState);
@@ -122,7 +131,7 @@ namespace Sollaren.Tests
             Key(KeyCode.M);
             Key(KeyCode.M);
             Assert.Equal(MenuState.Closed, ui.menuState);
-            Assert.Equal(new[] { "open", "close", "open", "close", "open", "close", "open", "close" }, seen);
+            Assert.Equal(new[] { "open", "close", "open", "close", "open", "close", "open", "close", "open", "close" }, seen);
 
             ui.characterListKey = new TRIOKey { key = KeyCode.Tab, button = "Nope" };
             Engine.Frame(World.Step);
@@ -170,7 +179,7 @@ namespace Sollaren.Tests
                 "Rage(3) ▲", "Fights with Amy", "Angry(+3)", "Triggers the Angry",
                 "Chill ▼", "Chill happened.", "Angry(-1)",
                 "Doubt", "Doubt happened.", "Happy(-1)", "Suppressed by Calm",
-                "Nap", "Nap happened.", "Luck(+1)", "Remaining Time: 01:15s",
+                "Nap", "Nap happened.", "Luck(+1)", "Remaining Time: 01:15s", "Traits",
             }, game.Texts(game.Ui.stateMenu));
             Assert.Contains("<link=amy>Amy</link>", game.Ui.eventContent.transform.parent.GetChild(1).GetComponentsInChildren<TextMeshProUGUI>()[1].text);
             Assert.Contains("<s>Happy(-1)</s>", game.Ui.eventContent.transform.parent.GetChild(3).GetComponentsInChildren<TextMeshProUGUI>()[2].text);
@@ -183,8 +192,12 @@ namespace Sollaren.Tests
             Assert.DoesNotContain("Chill ▼", game.Texts(game.Ui.stateMenu));
             Assert.Equal(3, game.Ui.eventContent.transform.parent.childCount - 1);
             Assert.Contains("Angry +3", game.Texts(game.Ui.rightMenu));
-            game.Ui.OpenTraitsMenu();
-            Assert.Equal(new[] { "Calm(5)", "Calm happened.", "Serenity(+5)", "Kind", "Kind happened." }, game.Texts(game.Ui.traitMenu));
+            Pointer.Click("Traits");
+            Engine.Frame(World.Step);
+            Assert.Equal(new[] { "Calm(5)", "Calm happened.", "Serenity(+5)", "Kind", "Kind happened.", "Events" }, game.Texts(game.Ui.traitMenu));
+            Pointer.Click("Events");
+            Engine.Frame(World.Step);
+            Assert.Equal(MenuState.Events, game.Ui.menuState);
 
             game.Ui.showSuppressedMarks = false;
             game.Ui.SelectCharacter(bob);
@@ -241,12 +254,16 @@ namespace Sollaren.Tests
 
             Key(KeyCode.Escape);
             Pointer.Click("Save");
+            Engine.Frame(World.Step);
             Assert.True(System.IO.File.Exists(TRIOSaveSystem.FullPath));
             Assert.Equal(MenuState.Closed, game.Ui.menuState);
             game["amy"].AddMark("Kind");
             Key(KeyCode.Escape);
             Pointer.Click("Load");
+            Engine.Frame(World.Step);
             Assert.False(game["amy"].Marked("Kind"));
+            Assert.Equal(1f, Time.timeScale);
+            Assert.DoesNotContain(World.Logs, l => l.Contains("couldn't be started"));
         }
 
         [Fact]
@@ -308,14 +325,14 @@ namespace Sollaren.Tests
             AudioSource click = null;
             Engine.Build(() =>
             {
-                button = Menu.Button("Press", null, () => seen.Add("click"));
+                button = Menu.Button("Press", null, () => seen.Add("later"));
+                button.onClick.AddListener(() => seen.Add("click"));
                 button.GetComponent<Image>().sprite = normal;
                 click = button.gameObject.AddComponent<AudioSource>();
                 click.clip = DemoScene.Tone("click", 1f, 440f);
                 Engine.SetField(button, "enterSprite", hover);
                 Engine.SetField(button, "oneClick", true);
                 button.clickDelay = 0.5f;
-                button.onClickDelay.AddListener(() => seen.Add("later"));
                 button.onHover.AddListener(() => seen.Add("hover"));
                 button.onExit.AddListener(() => seen.Add("exit"));
                 silent = Menu.Button("Quiet", null, () => seen.Add("quiet"));
