@@ -501,15 +501,14 @@ namespace Sollaren
                     _mark.setThreshold(_mark.Default.TriggerThreshold);
                 }
             }
-            // Only ArgumentException is caught, while float.Parse throws FormatException, so a
-            // malformed value escapes here; DecreaseTimer below catches every exception.
+            // A malformed value is logged, and the commands after it still run.
             foreach (Match match in Regex.Matches(cmd, @"(?<=IncreaseTimer\s*\()(.*?)\s*\d(?=\s*\))"))
             {
                 try
                 {
                     _mark.increaseTimer(float.Parse(match.Value));
                 }
-                catch (ArgumentException e)
+                catch (Exception e)
                 {
                     TRIOEditor.Log($"({_mark})Invalid console command. ({match.Value}) - {e.Message}", type: TLog.Error);
                 }
@@ -531,7 +530,7 @@ namespace Sollaren
                 {
                     _mark.setDuration(float.Parse(match.Value));
                 }
-                catch (ArgumentException e)
+                catch (Exception e)
                 {
                     TRIOEditor.Log($"({_mark})Invalid console command. ({match.Value}) - {e.Message}", type: TLog.Error);
                 }
@@ -579,26 +578,25 @@ namespace Sollaren
                     Match markBool = Regex.Match(condition.Value, @"(?<=\[bool\s*:\s*var=)(.*?)(?=\s*\])");
                     if (markBool.Success)
                     {
-                        // The == / != test searches the whole block, not just the condition, so a
-                        // "== true" anywhere inside the block body also counts.
-                        Match symbol = Regex.Match(match.Value, @"(?<=\=\s*\=)\s*(true)");
+                        // The == / != test reads the condition only, not the block body.
+                        Match symbol = Regex.Match(condition.Value, @"(?<=\=\s*\=)\s*(true)");
                         if (symbol.Success && mark.Character.GetVariable<bool>(markBool.Value))
                         {
                             // Each matching test runs the whole block again, so a condition that
                             // satisfies several tests executes the block once per test.
                             Execute(mark, reason, match.Value);
                         }
-                        symbol = Regex.Match(match.Value, @"(?<=\=\s*\=)\s*(false)");
+                        symbol = Regex.Match(condition.Value, @"(?<=\=\s*\=)\s*(false)");
                         if (symbol.Success && !mark.Character.GetVariable<bool>(markBool.Value))
                         {
                             Execute(mark, reason, match.Value);
                         }
-                        symbol = Regex.Match(match.Value, @"(?<=\!\s*\=)\s*(true)");
+                        symbol = Regex.Match(condition.Value, @"(?<=\!\s*\=)\s*(true)");
                         if (symbol.Success && !mark.Character.GetVariable<bool>(markBool.Value))
                         {
                             Execute(mark, reason, match.Value);
                         }
-                        symbol = Regex.Match(match.Value, @"(?<=\!\s*\=)\s*(false)");
+                        symbol = Regex.Match(condition.Value, @"(?<=\!\s*\=)\s*(false)");
                         if (symbol.Success && mark.Character.GetVariable<bool>(markBool.Value))
                         {
                             Execute(mark, reason, match.Value);

@@ -54,16 +54,16 @@
       /// <param name="state">The intrepid state</param>
       public static implicit operator string(IState state) => state.Name;
       /// <summary>
-      /// Compares by Name only, so two distinct states with the same name are equal; a null operand
-      /// throws because Name is read without a null check.
+      /// Compares by Name only, so two distinct states with the same name are equal; null equals
+      /// only null.
       /// </summary>
       public static bool operator ==(IState state, IState state2)
       {
-        return state.Name == state2.Name;
+        return ReferenceEquals(state, state2) || (!(state is null) && !(state2 is null) && state.Name == state2.Name);
       }
       public static bool operator !=(IState state, IState state2)
       {
-        return state.Name != state2.Name;
+        return !(state == state2);
       }
       /// <summary>
       /// Sets the minimum influence of this state.
@@ -743,8 +743,8 @@
         }
 
 
-        // A duplicate suppressor is ignored. On release, the flag clears as soon as any listed
-        // suppressor is removed, even if others remain in the list.
+        // A duplicate suppressor is ignored. On release, the flag clears only when no listed
+        // suppressor remains.
         if (suppressed)
         {
           if (!Suppressors.Exists(s => s == by))
@@ -756,7 +756,7 @@
         else
         {
           if (Suppressors.Remove(by))
-            Suppressed = suppressed;
+            Suppressed = Suppressors.Count > 0;
 
         }
 

@@ -826,7 +826,7 @@ namespace Sollaren
                     RefreshData();
                     return;
                 }
-                else if (!suppressed && oldSuppress)
+                else if (oldSuppress && !mark.Suppressed)
                 {
                     _onReleasedMark?.Invoke(mark);
                     TRIOManager.Instance._onReleasedMark?.Invoke(this, mark);
@@ -1507,8 +1507,7 @@ namespace Sollaren
         }
         /// <summary>
         /// An unknown name, or a type mismatch that reaches the default branch, gives default(T).
-        /// Convert.ChangeType converts to the stored type, so the cast to T throws when T differs,
-        /// for example when reading an Int variable as float.
+        /// The stored value is converted to T, so an Int variable can be read as float.
         /// </summary>
         public T GetVariable<T>(string varName, RequireStruct<T> ignore = null) where T : struct, IConvertible
         {
@@ -1520,16 +1519,16 @@ namespace Sollaren
             {
                 case VariableType.Int:
                     if (!variable.Overrided)
-                        return (T)Convert.ChangeType(variable.IntValue, typeof(int));
-                    return (T)Convert.ChangeType(variable.IntOverrideValue, typeof(int));
+                        return (T)Convert.ChangeType(variable.IntValue, typeof(T));
+                    return (T)Convert.ChangeType(variable.IntOverrideValue, typeof(T));
                 case VariableType.Bool:
                     if (!variable.Overrided)
-                        return (T)Convert.ChangeType(variable.BoolValue, typeof(bool));
-                    return (T)Convert.ChangeType(variable.BoolOverrideValue, typeof(bool));
+                        return (T)Convert.ChangeType(variable.BoolValue, typeof(T));
+                    return (T)Convert.ChangeType(variable.BoolOverrideValue, typeof(T));
                 case VariableType.Float:
                     if (!variable.Overrided)
-                        return (T)Convert.ChangeType(variable.FloatValue, typeof(float));
-                    return (T)Convert.ChangeType(variable.FloatOverrideValue, typeof(float));
+                        return (T)Convert.ChangeType(variable.FloatValue, typeof(T));
+                    return (T)Convert.ChangeType(variable.FloatOverrideValue, typeof(T));
                 default:
                     return default (T);
             }

@@ -85,8 +85,8 @@ namespace Sollaren
             // 1024, about 234.4 Hz.
             data.PitchValue = freqN * (fSample / 2f) / QSamples;
             data.HasValue = true;
-            // Maps -28..28 dB onto -1..0.7. Unlike DBNormalize, no clamp follows this call.
-            data.DbValueNormalized = TRIOUtils.Normalize(data.DbValue, -dbRef, dbRef, -1f, maxBlend);
+            // Maps -28..28 dB onto -1..0.7, clamped like DBNormalize.
+            data.DbValueNormalized = data.DBNormalize(-1f, maxBlend);
             return data;
         }
     }

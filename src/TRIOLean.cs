@@ -35,14 +35,15 @@ namespace Sollaren
 
         /// <summary>
         /// The completion callback fires before the coroutine halts, so listeners see completion
-        /// whether the tween is stopped or finishes.
+        /// whether the tween is stopped or finishes; the instance is then free for a new tween.
         /// </summary>
         public void Stop()
         {
-            onComplete();
+            onComplete?.Invoke();
             if (leaning != null)
             {
                 behaviour.StopCoroutine(leaning);
+                leaning = null;
             }
         }
 
@@ -78,13 +79,13 @@ namespace Sollaren
                 if (type == LoopType.Normal)
                 {
                     leaning = behaviour.StartCoroutine(ISetValue(behaviour, from, to, time, onUpdate, onComplete,
-                        loopComplete, 0, type, false));
+                        loopComplete, 0, type, ignoreTimeScale));
                 }
                 else if (type == LoopType.PingPong)
                 {
                     // PingPong swaps from and to on each pass, so every other pass runs backwards.
                     leaning = behaviour.StartCoroutine(ISetValue(behaviour, to, from, time, onUpdate, onComplete,
-                        loopComplete, 0, type, false));
+                        loopComplete, 0, type, ignoreTimeScale));
                 }
 
                 // loopComplete fires after the next pass has already been started.
@@ -98,13 +99,13 @@ namespace Sollaren
                     // 1, three in total.
                     Loop--;
                     leaning = behaviour.StartCoroutine(ISetValue(behaviour, from, to, time, onUpdate, onComplete,
-                        loopComplete, 0, type, false));
+                        loopComplete, 0, type, ignoreTimeScale));
                 }
                 else if (type == LoopType.PingPong)
                 {
                     Loop--;
                     leaning = behaviour.StartCoroutine(ISetValue(behaviour, to, from, time, onUpdate, onComplete,
-                        loopComplete, 0, type, false));
+                        loopComplete, 0, type, ignoreTimeScale));
                 }
 
                 loopComplete();
@@ -161,12 +162,12 @@ namespace Sollaren
                 if (type == LoopType.Normal)
                 {
                     leaning = behaviour.StartCoroutine(ISetValue(behaviour, from, to, time, onUpdate, onComplete,
-                        loopComplete, 0, type, false));
+                        loopComplete, 0, type, ignoreTimeScale));
                 }
                 else if (type == LoopType.PingPong)
                 {
                     leaning = behaviour.StartCoroutine(ISetValue(behaviour, to, from, time, onUpdate, onComplete,
-                        loopComplete, 0, type, false));
+                        loopComplete, 0, type, ignoreTimeScale));
                 }
 
                 loopComplete();
@@ -177,13 +178,13 @@ namespace Sollaren
                 {
                     Loop--;
                     leaning = behaviour.StartCoroutine(ISetValue(behaviour, from, to, time, onUpdate, onComplete,
-                        loopComplete, 0, type, false));
+                        loopComplete, 0, type, ignoreTimeScale));
                 }
                 else if (type == LoopType.PingPong)
                 {
                     Loop--;
                     leaning = behaviour.StartCoroutine(ISetValue(behaviour, to, from, time, onUpdate, onComplete,
-                        loopComplete, 0, type, false));
+                        loopComplete, 0, type, ignoreTimeScale));
                 }
 
                 loopComplete();

@@ -614,8 +614,8 @@ namespace Sollaren
         }
 
         /// <summary>
-        /// Returns default(T) for an unknown name or a non-numeric type. T must match the stored
-        /// type, or the cast from the boxed value throws.
+        /// Returns default(T) for an unknown name or a non-numeric type. The stored value is
+        /// converted to T.
         /// </summary>
         public static T GetVariable<T>(string varName, RequireStruct<T> ignore = null) where T : struct, IConvertible
         {
@@ -623,9 +623,9 @@ namespace Sollaren
             if (variable == null) return default;
             switch (variable.Type)
             {
-                case VariableType.Int: return (T)Convert.ChangeType(variable.IntValue, typeof(int));
-                case VariableType.Bool: return (T)Convert.ChangeType(variable.BoolValue, typeof(bool));
-                case VariableType.Float: return (T)Convert.ChangeType(variable.FloatValue, typeof(float));
+                case VariableType.Int: return (T)Convert.ChangeType(variable.IntValue, typeof(T));
+                case VariableType.Bool: return (T)Convert.ChangeType(variable.BoolValue, typeof(T));
+                case VariableType.Float: return (T)Convert.ChangeType(variable.FloatValue, typeof(T));
             }
 
             return default;

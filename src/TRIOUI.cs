@@ -242,9 +242,9 @@ namespace Sollaren
                         }
                     }
 
-                    // The listener is added each time the list is rebuilt, so Search can be
-                    // registered several times; it rebuilds the same result, so repeats only cost
-                    // time.
+                    // The listener is removed before it is added, so Search is registered once
+                    // however often the list is rebuilt.
+                    searchField.onValueChanged.RemoveListener(Search);
                     searchField.onValueChanged.AddListener(Search);
                 }
                 else
@@ -1067,23 +1067,26 @@ namespace Sollaren
                 StopCoroutine(disableCoroutine);
             }
 
-            // Waits until the last fade has started (count × 0.2 s) and passes the message count,
+            // Waits until the last fade has started (count × 0.2 s) and passes the last message,
             // so a message arriving meanwhile keeps the chat open.
-            disableCoroutine = StartCoroutine(DisableDelay(count * .2f, c));
+            disableCoroutine = StartCoroutine(DisableDelay(count * .2f, Messages[c - 1]));
             coroutine = null;
         }
 
-        IEnumerator DisableDelay(float delay, int count)
+        IEnumerator DisableDelay(float delay, ChatMessage last)
         {
             yield return new WaitForSeconds(delay);
-            // Disables only if no message came in; AutoHide then starts a new cycle, so the hide
-            // loop repeats every chatAutoHideTimer seconds.
-            if (count == Messages.Count)
+            // Disables only if no message came in; otherwise AutoHide starts a new cycle for the
+            // messages that arrived during the fade.
+            if (last == Messages[Messages.Count - 1])
             {
                 chatMenu.Disable();
             }
+            else
+            {
+                AutoHide();
+            }
             value = null;
-            AutoHide();
             disableCoroutine = null;
         }
     }

@@ -116,14 +116,15 @@ namespace Sollaren
             string answer;
 
             // Exactly 60 falls to the plain-seconds branch and gives "60". Example: 75 gives
-            // "01:15", and 3725 gives "01:02:05".
+            // "01:15", 3725 gives "01:02:05", and the hours run past a day, so 90000 gives
+            // "25:00:00".
             if (time > 60f && time < 3600)
             {
                 answer = t.ToString("mm\\:ss");
             }
             else if (time >= 3600)
             {
-                answer = t.ToString("hh\\:mm\\:ss");
+                answer = $"{(int)t.TotalHours:00}:{t:mm\\:ss}";
             }
             else
             {
@@ -212,7 +213,10 @@ namespace Sollaren
 
             if (coroutines[delayName].call != null)
             {
-                coroutines[delayName].call?.Invoke();
+                CoroutineData data = coroutines[delayName];
+                data.call?.Invoke();
+                // A call that stopped or restarted its own name has ended this pass.
+                if (!coroutines.TryGetValue(delayName, out CoroutineData current) || current != data) yield break;
 
                 // loopCount -1 repeats forever. N >= 1 runs the call N times, and 0 runs it once.
                 if (coroutines[delayName].loopCount != 0 || coroutines[delayName].loopCount == -1)
@@ -287,7 +291,9 @@ namespace Sollaren
 
 
             // The tween runs loopCount + 1 times, and -1 repeats forever. Normal restarts from
-            // `from`, and PingPong swaps the direction.
+            // `from`, and PingPong swaps the direction. A callback that stops or restarts this
+            // name ends this pass.
+            CoroutineData data = coroutines[name];
             if (coroutines[name].loopCount != 0 || coroutines[name].loopCount == -1)
             {
                 if (coroutines[name].loopCount == -1 || coroutines[name].loopCount > 0)
@@ -303,6 +309,7 @@ namespace Sollaren
                     // The new pass checks loopCount only after its tween, so the decrement below
                     // still counts for it.
                     coroutines[name].loopComplete?.Invoke();
+                    if (!coroutines.TryGetValue(name, out CoroutineData current) || current != data) yield break;
 
                     if (coroutines[name].loopCount != -1)
                     {
@@ -312,13 +319,13 @@ namespace Sollaren
                 else
                 {
                     coroutines[name].onComplete?.Invoke();
-                    StopCall(name);
+                    if (coroutines.TryGetValue(name, out CoroutineData current) && current == data) StopCall(name);
                 }
             }
             else
             {
                 coroutines[name].onComplete?.Invoke();
-                StopCall(name);
+                if (coroutines.TryGetValue(name, out CoroutineData current) && current == data) StopCall(name);
             }
         }
         #endregion

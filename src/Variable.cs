@@ -267,11 +267,10 @@ namespace Sollaren
             StringValue = v.StringValue;
             FloatValue = v.FloatValue;
             IntValue = v.IntValue;
-            // BoolIntValue is assigned after BoolValue and overwrites it from the copied int, so
-            // the copy takes its bool from the source's clamped int rather than from the source's
-            // bool.
-            BoolValue = v.BoolValue;
+            // BoolValue is assigned after BoolIntValue, so the copy keeps the source's bool even
+            // when it was set directly and the int was left behind.
             BoolIntValue = v.BoolIntValue;
+            BoolValue = v.BoolValue;
         }
 
 

@@ -50,12 +50,14 @@ namespace Sollaren.Tests
             database.Variables.Add(new Variable("Gold") { Type = VariableType.Int, IntValue = 7 });
             database.Variables.Add(new Variable("Speed") { Type = VariableType.Float, FloatValue = 1.5f });
             database.Variables.Add(new Variable("Alive") { Type = VariableType.Bool, BoolIntValue = 1 });
+            database.Variables.Add(new Variable("Brave") { Type = VariableType.Bool, BoolValue = true });
             database.Variables.Add(new Variable("Title") { Type = VariableType.String, StringValue = "Sir" });
             database.Variables.Add(new Variable("Item") { Type = VariableType.Object, ObjectValue = sword });
             TCharacter hero = World.Scene(database, "hero")[0];
 
             Assert.Equal(1.5f, hero.GetVariable<float>("Speed"));
             Assert.True(hero.GetVariable<bool>("Alive"));
+            Assert.True(hero.GetVariable<bool>("Brave"));
             Assert.Equal("Sir", hero.GetVariable<string>("Title"));
             Assert.Same(sword, hero.GetVariable<GameObject>("Item"));
 

@@ -218,6 +218,13 @@ namespace Sollaren.Tests
             Assert.True(anger.Suppressed);
             anger.suppress(false, "Spell");
             Assert.False(anger.Suppressed);
+            anger.suppress(true, "Spell");
+            anger.suppress(true, "Curse");
+            anger.suppress(false, "Spell");
+            Assert.True(anger.Suppressed);
+            anger.suppress(false, "Curse");
+            Assert.False(anger.Suppressed);
+            Assert.Equal(new[] { "suppressed Anger", "released Anger", "suppressed Anger", "released Anger" }, events.GetRange(4, events.Count - 4));
 
             hero.RemoveMark("Joy");
             anger.unBlock("Joy");

@@ -127,7 +127,13 @@ namespace Sollaren.Tests
             t.Character.Speak("A{!!1}B{==1}");
             World.Run(4f);
             Assert.False(t.Character.IsSpeaking);
-            Assert.Equal(new[] { "Talking Hithere", "start", "end", "Talking AB", "start", "end" }, t.Events);
+            TRIOManager.Instance.Lines.Add(new Line("waits") { Content = "Hi{==1}there{==1}" });
+            t.Character.SpeakLine("waits");
+            World.Run(0.5f);
+            Assert.True(t.Character.IsSpeaking);
+            World.Run(2.5f);
+            Assert.False(t.Character.IsSpeaking);
+            Assert.Equal(new[] { "Talking Hithere", "start", "end", "Talking AB", "start", "end", "Talking Hithere", "start", "end" }, t.Events);
             AssertNoExceptions();
         }
 

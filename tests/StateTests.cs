@@ -101,6 +101,8 @@ namespace Sollaren.Tests
             World.Run(0.05f);
             Assert.Equal("Sad", hero.CurrentState.Name);
             Assert.Equal(2, World.Logs.FindAll(l => l.EndsWith("Undefined state returned. ")).Count);
+            Assert.True(database.stringToState("Nowhere") == null);
+            Assert.True(hero.CurrentState != null);
             World.Run(0.1f);
 
             hero.TemporaryState("Happy", 0.5f);

@@ -284,6 +284,12 @@ namespace Sollaren.Tests
             World.Run(5f);
             Assert.Equal(0f, group.alpha);
             Assert.Empty(game.Texts(chat.gameObject));
+            World.Run(3.7f);
+            TRIOUI.Log("four");
+            Engine.Frame(World.Step);
+            Assert.Equal(1f, group.alpha);
+            World.Run(5f);
+            Assert.Equal(0f, group.alpha);
 
             Engine.HoldKey(KeyCode.C);
             Engine.Frame(World.Step);

@@ -73,7 +73,11 @@ namespace Sollaren.Tests
         public void DelayedCallsRunForeverNTimesOrOnceAndCanBeStoppedOrChanged()
         {
             World.Scene(World.Reset());
-            int forever = 0, three = 0, once = 0, stopped = 0;
+            int forever = 0, three = 0, once = 0, stopped = 0, self = 0, again = 0;
+            TRIOUtils.DelayedCall("self", 0.1f, () => { self++; TRIOUtils.StopCall("self"); });
+            System.Action restart = null;
+            restart = () => { if (++again == 1) TRIOUtils.DelayedCall("again", 0.1f, restart); };
+            TRIOUtils.DelayedCall("again", 0.1f, restart);
             TRIOUtils.DelayedCall("forever", 0.1f, () => forever++);
             TRIOUtils.DelayedCall("three", 0.1f, () => three++, 3);
             TRIOUtils.DelayedCall("once", 0.1f, () => once++, 0);
@@ -88,6 +92,10 @@ namespace Sollaren.Tests
             Assert.Equal(1, once);
             Assert.Equal(0, stopped);
             Assert.False(TRIOUtils.IsCalling("three"));
+            Assert.Equal(1, self);
+            Assert.Equal(5, again);
+            Assert.DoesNotContain(World.Logs, l => l.Contains("Exception"));
+            TRIOUtils.StopCall("again");
 
             TRIOUtils.SetDelay("forever", 1f);
             TRIOUtils.SetLoop("forever", 2);
@@ -119,6 +127,15 @@ namespace Sollaren.Tests
             Assert.Equal(2, loops);
             Assert.Equal(2, completes);
             Assert.False(TRIOUtils.IsCalling("normal"));
+
+            var chained = new List<float>();
+            TRIOUtils.setValue("chain", 0, 1, 0.05f, 0, LoopType.Normal, 0, null,
+                () => TRIOUtils.setValue("chain", 5, 6, 0.05f, 0, LoopType.Normal, 0, chained.Add, null, null), null);
+            TRIOUtils.setValue("halt", 0, 1, 0.05f, -1, LoopType.Normal, 0, null, null, () => TRIOUtils.StopCall("halt"));
+            World.Run(0.3f);
+            Assert.Equal(6f, chained[chained.Count - 1]);
+            Assert.False(TRIOUtils.IsCalling("halt"));
+            Assert.DoesNotContain(World.Logs, l => l.Contains("Exception"));
         }
 
         [Fact]
@@ -150,6 +167,17 @@ namespace Sollaren.Tests
             Assert.Equal(count, vectors.Count);
             Assert.Equal(2, completes);
             Assert.Equal(10f, vectors[4].x, 3);
+            Assert.NotNull(vector.setVector(manager, Vector3.zero, Vector3.one, 0.09f, 0, LoopType.Normal, 0, vectors.Add, () => { }, () => { }));
+            new TRIOLean().Stop();
+
+            Time.timeScale = 0;
+            int floatLoops = 0, vectorLoops = 0;
+            new TRIOLean().setValue(manager, 0, 1, 0.05f, -1, LoopType.Normal, 0, f => { }, null, () => floatLoops++, true);
+            new TRIOLean().setVector(manager, Vector3.zero, Vector3.one, 0.05f, -1, LoopType.Normal, 0, v => { }, null, () => vectorLoops++, true);
+            World.Run(0.3f);
+            Time.timeScale = 1;
+            Assert.True(floatLoops > 2);
+            Assert.True(vectorLoops > 2);
         }
 
         [Fact]

@@ -23,8 +23,7 @@ namespace Sollaren.Behaviour
         }
 
         /// <summary>
-        /// The first change has no earlier state, so the new state is also the old one; the null
-        /// test uses ?? because IState's == reads Name and throws on null.
+        /// The first change has no earlier state, so the new state is also the old one.
         /// </summary>
         public virtual void ChangeState(IState state)
         {

@@ -701,6 +701,8 @@ namespace Sollaren.Behaviour
                     createdSource.gameObject.transform.localPosition = Vector3.zero;
                     createdSource.gameObject.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
                     createdSource.GetComponent<AudioSource>().Play();
+                    // Like a created voice, the copy is removed 5 seconds after its clip length.
+                    if (createdSource.clip != null) Destroy(createdSource.gameObject, createdSource.clip.length + 5);
                 }
                 return;
             }
@@ -754,7 +756,7 @@ namespace Sollaren.Behaviour
             else
             {
                 
-                onSpeakEnd();
+                onSpeakEnd?.Invoke();
                 _onSpeakEnd.Invoke();
                 TRIOManager.Instance._onSpeakEnd?.Invoke(Character);
                 // The chain is finished, so the stored coroutine handles are dropped and the next
@@ -844,7 +846,7 @@ namespace Sollaren.Behaviour
             isSpeaking = false;
 
             // Checked first because setting parameters needs an Animator that has a controller.
-            if (currentMouth.Lips != null && currentMouth.Lips.animator.runtimeAnimatorController != null)
+            if (currentMouth.Lips != null && currentMouth.Lips.animator != null && currentMouth.Lips.animator.runtimeAnimatorController != null)
             {
                 currentMouth.Lips.animator.SetBool(TRIOSettings.SPEAKING_PARAMETER_NAME, false); //Disable mouth animation.
                 // -1 is the resting mouth value that this file uses whenever speaking stops.
@@ -877,7 +879,7 @@ namespace Sollaren.Behaviour
         private void FixedUpdate()
         {
             //Update the animator playback speed, based on the given value from the user by using inspector component.
-            if (currentMouth.Lips != null && currentMouth.Lips.animator.runtimeAnimatorController != null)
+            if (currentMouth.Lips != null && currentMouth.Lips.animator != null && currentMouth.Lips.animator.runtimeAnimatorController != null)
             {
                 // The speed is pushed every fixed step, so inspector changes apply during play.
                 currentMouth.Lips.animator.SetFloat(TRIOSettings.SPEAKING_SPEED_PARAMETER_NAME, animatorSpeed);
