@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -67,11 +69,12 @@ namespace Sollaren
             
             string description = currentMark.Description;
             // Every character name in the description becomes a coloured link, which Link turns
-            // into character selection on click.
-            foreach (TCharacter c in TRIOManager.Instance.Characters)
+            // into character selection on click. Longest names go first and only whole words
+            // outside tags and links already placed are replaced.
+            foreach (TCharacter c in TRIOManager.Instance.Characters.OrderByDescending(other => other.GetVariable<string>("Name").Length))
             {
                 string cName = c.GetVariable<string>("Name");
-                description = description.Replace(cName, TRIOEditor.Color(TRIOEditor.Link(c.ID, cName), "#FFC690"));
+                description = Regex.Replace(description, $@"(?<!\w){Regex.Escape(cName)}(?!\w)(?![^<]*(>|</link>))", match => TRIOEditor.Color(TRIOEditor.Link(c.ID, cName), "#FFC690"));
             }
             descriptionField.SetText(description);
             

@@ -126,9 +126,12 @@ namespace Sollaren
         }
         private void OnDisable()
         {
-            // Goodbye is sent through ExecuteBehaviour, which does nothing once isActiveAndEnabled
-            // is false. Whether it reaches behaviours depends on that flag during OnDisable.
-            ExecuteBehaviour<IBehaviour>((b) => { b.Goodbye(); });
+            // isActiveAndEnabled is already false here, so Goodbye goes to every behaviour
+            // directly instead of through ExecuteBehaviour.
+            foreach (IBehaviour b in Behaviours)
+            {
+                b.Goodbye();
+            }
             _onStateChanged         -= OnStateChanged;
             _onStateInfluenceChanged-= OnStateInfluenceChanged;
             _onTriggerState         -= OnTriggeredState;
@@ -1435,8 +1438,7 @@ namespace Sollaren
             _onMarkInfluenceChanged -= onInfluenceChanged;
         }
         /// <summary>
-        /// Nothing runs while this component is inactive or disabled, including Meeting and
-        /// Goodbye.
+        /// Nothing runs while this component is inactive or disabled, including Meeting.
         /// </summary>
         public void ExecuteBehaviour<T>(Action<T> action) where T : IBehaviour
         {

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Sollaren;
 
 namespace Sollaren
@@ -974,10 +975,11 @@ namespace Sollaren
                 Instance.Messages.RemoveAt(0);
             }
 
-            foreach (var item in TRIOManager.Instance.Characters)
+            // Longest names first, whole words only, never inside a tag or a link already placed.
+            foreach (var item in TRIOManager.Instance.Characters.OrderByDescending(c => c.GetVariable<string>("Name").Length))
             {
                 string name = item.GetVariable<string>("Name");
-                message = message.Replace(name, TRIOEditor.Color(TRIOEditor.Link(item.ID,name),"#FFC690"));
+                message = Regex.Replace(message, $@"(?<!\w){Regex.Escape(name)}(?!\w)(?![^<]*(>|</link>))", match => TRIOEditor.Color(TRIOEditor.Link(item.ID,name),"#FFC690"));
             }
 
             var m = Instantiate(Instance.messageElement.gameObject, Instance.chatMenu.content).GetComponent<ChatMessage>();

@@ -117,6 +117,11 @@ namespace Sollaren.Tests
             World.Run(0.1f);
             Assert.Equal(new Vector3(50, 0, 0), face.Eyes[1].localPosition);
             Assert.Equal(Vector3.zero, face.Pupils[1].localPosition);
+
+            face.Character.enabled = false;
+            Assert.Null(face.Eye.Character);
+            face.Character.enabled = true;
+            Assert.Same(face.Character, face.Eye.Character);
         }
 
         [Fact]
