@@ -422,13 +422,13 @@ namespace Sollaren
             {
                 // The mark name must start with a word character, so a name beginning with a space
                 // or symbol is not found.
-                Match mti = Regex.Match(match.Value, @"(?<=\s*\"")\w(.*?)(?=\s*\"")");
-                if (mti.Success)
+                Match markName = Regex.Match(match.Value, @"(?<=\s*\"")\w(.*?)(?=\s*\"")");
+                if (markName.Success)
                 {
                     Match influence = Regex.Match(match.Value, @"(?<=\,)(.*?)\d+");
                     if (influence.Success)
                     {
-                        _mark.Character.AddMark(mti.Value, int.Parse(influence.Value));
+                        _mark.Character.AddMark(markName.Value, int.Parse(influence.Value));
                     }
                 }
             }
@@ -437,9 +437,9 @@ namespace Sollaren
                 // A call with one quoted string leaves the description null; a third string would
                 // overflow the two-slot array and throw.
                 string[] str = new string[2];
-                MatchCollection mti = Regex.Matches(match.Value, @"(?<=\s*\"")\w(.*?)(?=\s*\"")");
-                for (int i = 0; i < mti.Count; i++)
-                    str[i] = mti[i].Value;
+                MatchCollection markNames = Regex.Matches(match.Value, @"(?<=\s*\"")\w(.*?)(?=\s*\"")");
+                for (int i = 0; i < markNames.Count; i++)
+                    str[i] = markNames[i].Value;
                 _mark.Character.AddMark(str[0]).setDescription(str[1]);
             }
             foreach (Match match in Regex.Matches(cmd, @"(?<=SpeakLine\s*\(\s*\"")(.*?)(?=\s*\""\s*\))"))
@@ -575,169 +575,169 @@ namespace Sollaren
                 if (condition.Success)
                 {
                     //Condition for Booleans:
-                    Match markBool = Regex.Match(condition.Value, @"(?<=\[bool\s*:\s*var=)(.*?)(?=\s*\])");
-                    if (markBool.Success)
+                    Match variableName = Regex.Match(condition.Value, @"(?<=\[bool\s*:\s*var=)(.*?)(?=\s*\])");
+                    if (variableName.Success)
                     {
                         // The == / != test reads the condition only, not the block body.
                         Match symbol = Regex.Match(condition.Value, @"(?<=\=\s*\=)\s*(true)");
-                        if (symbol.Success && mark.Character.GetVariable<bool>(markBool.Value))
+                        if (symbol.Success && mark.Character.GetVariable<bool>(variableName.Value))
                         {
                             // Each matching test runs the whole block again, so a condition that
                             // satisfies several tests executes the block once per test.
                             Execute(mark, reason, match.Value);
                         }
                         symbol = Regex.Match(condition.Value, @"(?<=\=\s*\=)\s*(false)");
-                        if (symbol.Success && !mark.Character.GetVariable<bool>(markBool.Value))
+                        if (symbol.Success && !mark.Character.GetVariable<bool>(variableName.Value))
                         {
                             Execute(mark, reason, match.Value);
                         }
                         symbol = Regex.Match(condition.Value, @"(?<=\!\s*\=)\s*(true)");
-                        if (symbol.Success && !mark.Character.GetVariable<bool>(markBool.Value))
+                        if (symbol.Success && !mark.Character.GetVariable<bool>(variableName.Value))
                         {
                             Execute(mark, reason, match.Value);
                         }
                         symbol = Regex.Match(condition.Value, @"(?<=\!\s*\=)\s*(false)");
-                        if (symbol.Success && mark.Character.GetVariable<bool>(markBool.Value))
+                        if (symbol.Success && mark.Character.GetVariable<bool>(variableName.Value))
                         {
                             Execute(mark, reason, match.Value);
                         }
                     }
                     //Condition for Strings:
-                    markBool = Regex.Match(condition.Value, @"(?<=\[string\s*:\s*var=)(.*?)(?=\s*\])");
-                    if (markBool.Success)
+                    variableName = Regex.Match(condition.Value, @"(?<=\[string\s*:\s*var=)(.*?)(?=\s*\])");
+                    if (variableName.Success)
                     {
                         // String != and == are tested independently; for the same variable both
                         // cannot succeed at once, but a condition naming two values can run the
                         // block twice.
                         Match symbol = Regex.Match(condition.Value, @"(?<=\s*\!\=\s*\"")(.*?)(?=\s*\"")");
-                        if (symbol.Success && !mark.Character.GetVariable<string>(markBool.Value).Equals(symbol.Value))
+                        if (symbol.Success && !mark.Character.GetVariable<string>(variableName.Value).Equals(symbol.Value))
                         {
                             Execute(mark, reason, match.Value);
                         }
                     }
-                    markBool = Regex.Match(condition.Value, @"(?<=\[string\s*:\s*var=)(.*?)(?=\s*\])");
-                    if (markBool.Success)
+                    variableName = Regex.Match(condition.Value, @"(?<=\[string\s*:\s*var=)(.*?)(?=\s*\])");
+                    if (variableName.Success)
                     {
                         Match symbol = Regex.Match(condition.Value, @"(?<=\s*\=\=\s*\"")(.*?)(?=\s*\"")");
-                        if (symbol.Success && mark.Character.GetVariable<string>(markBool.Value).Equals(symbol.Value))
+                        if (symbol.Success && mark.Character.GetVariable<string>(variableName.Value).Equals(symbol.Value))
                         {
                             Execute(mark, reason, match.Value);
                         }
                     }
                     //Condition for Floats:
-                    markBool = Regex.Match(condition.Value, @"(?<=\[float\s*:\s*var=)(.*?)(?=\s*\])");
-                    if (markBool.Success)
+                    variableName = Regex.Match(condition.Value, @"(?<=\[float\s*:\s*var=)(.*?)(?=\s*\])");
+                    if (variableName.Success)
                     {
                         // Greedy "(.*)\d" takes everything up to the last digit of the condition,
                         // so "== 3" yields "3" while "== 3 && x" fails to parse and float.Parse
                         // throws.
                         Match symbol = Regex.Match(condition.Value, @"(?<=\s*\=\=\s*)(.*)\d");
-                        if (symbol.Success && mark.Character.GetVariable<float>(markBool.Value) == float.Parse(symbol.Value.Trim()))
+                        if (symbol.Success && mark.Character.GetVariable<float>(variableName.Value) == float.Parse(symbol.Value.Trim()))
                         {
                             Execute(mark, reason, match.Value);
                         }
                     }
-                    markBool = Regex.Match(condition.Value, @"(?<=\[float\s*:\s*var=)(.*?)(?=\s*\])");
-                    if (markBool.Success)
+                    variableName = Regex.Match(condition.Value, @"(?<=\[float\s*:\s*var=)(.*?)(?=\s*\])");
+                    if (variableName.Success)
                     {
                         // A ">" followed by "=" is left to the ">=" test below.
                         Match symbol = Regex.Match(condition.Value, @"(?<=\s*\>\s*)(?!=)(.*)\d");
-                        if (symbol.Success && mark.Character.GetVariable<float>(markBool.Value) > float.Parse(symbol.Value.Trim()))
+                        if (symbol.Success && mark.Character.GetVariable<float>(variableName.Value) > float.Parse(symbol.Value.Trim()))
                         {
                             Execute(mark, reason, match.Value);
                         }
                     }
-                    markBool = Regex.Match(condition.Value, @"(?<=\[float\s*:\s*var=)(.*?)(?=\s*\])");
-                    if (markBool.Success)
+                    variableName = Regex.Match(condition.Value, @"(?<=\[float\s*:\s*var=)(.*?)(?=\s*\])");
+                    if (variableName.Success)
                     {
                         // Likewise a "<" followed by "=" is left to the "<=" test.
                         Match symbol = Regex.Match(condition.Value, @"(?<=\s*\<\s*)(?!=)(.*)\d");
-                        if (symbol.Success && mark.Character.GetVariable<float>(markBool.Value) < float.Parse(symbol.Value.Trim()))
+                        if (symbol.Success && mark.Character.GetVariable<float>(variableName.Value) < float.Parse(symbol.Value.Trim()))
                         {
                             Execute(mark, reason, match.Value);
                         }
                     }
-                    markBool = Regex.Match(condition.Value, @"(?<=\[float\s*:\s*var=)(.*?)(?=\s*\])");
-                    if (markBool.Success)
+                    variableName = Regex.Match(condition.Value, @"(?<=\[float\s*:\s*var=)(.*?)(?=\s*\])");
+                    if (variableName.Success)
                     {
                         Match symbol = Regex.Match(condition.Value, @"(?<=\s*\>\=\s*)(.*)\d");
-                        if (symbol.Success && mark.Character.GetVariable<float>(markBool.Value) >= float.Parse(symbol.Value.Trim()))
+                        if (symbol.Success && mark.Character.GetVariable<float>(variableName.Value) >= float.Parse(symbol.Value.Trim()))
                         {
                             Execute(mark, reason, match.Value);
                         }
                     }
-                    markBool = Regex.Match(condition.Value, @"(?<=\[float\s*:\s*var=)(.*?)(?=\s*\])");
-                    if (markBool.Success)
+                    variableName = Regex.Match(condition.Value, @"(?<=\[float\s*:\s*var=)(.*?)(?=\s*\])");
+                    if (variableName.Success)
                     {
                         Match symbol = Regex.Match(condition.Value, @"(?<=\s*\<\=\s*)(.*)\d");
-                        if (symbol.Success && mark.Character.GetVariable<float>(markBool.Value) <= float.Parse(symbol.Value.Trim()))
+                        if (symbol.Success && mark.Character.GetVariable<float>(variableName.Value) <= float.Parse(symbol.Value.Trim()))
                         {
                             Execute(mark, reason, match.Value);
                         }
                     }
-                    markBool = Regex.Match(condition.Value, @"(?<=\[float\s*:\s*var=)(.*?)(?=\s*\])");
-                    if (markBool.Success)
+                    variableName = Regex.Match(condition.Value, @"(?<=\[float\s*:\s*var=)(.*?)(?=\s*\])");
+                    if (variableName.Success)
                     {
                         // "!=" is checked here, but the "==" pattern above has no overlap with it,
                         // while "=" in "!=" is never matched by the "==" lookbehind.
                         Match symbol = Regex.Match(condition.Value, @"(?<=\s*\!\=\s*)(.*)\d");
-                        if (symbol.Success && mark.Character.GetVariable<float>(markBool.Value) != float.Parse(symbol.Value.Trim()))
+                        if (symbol.Success && mark.Character.GetVariable<float>(variableName.Value) != float.Parse(symbol.Value.Trim()))
                         {
                             Execute(mark, reason, match.Value);
                         }
                     }
 
                     //Condition for Integers:
-                    markBool = Regex.Match(condition.Value, @"(?<=\[int\s*:\s*var=)(.*?)(?=\s*\])");
-                    if (markBool.Success)
+                    variableName = Regex.Match(condition.Value, @"(?<=\[int\s*:\s*var=)(.*?)(?=\s*\])");
+                    if (variableName.Success)
                     {
                         Match symbol = Regex.Match(condition.Value, @"(?<=\s*\=\=\s*)(.*)\d");
-                        if (symbol.Success && mark.Character.GetVariable<int>(markBool.Value) == int.Parse(symbol.Value.Trim()))
+                        if (symbol.Success && mark.Character.GetVariable<int>(variableName.Value) == int.Parse(symbol.Value.Trim()))
                         {
                             Execute(mark, reason, match.Value);
                         }
                     }
-                    markBool = Regex.Match(condition.Value, @"(?<=\[int\s*:\s*var=)(.*?)(?=\s*\])");
-                    if (markBool.Success)
+                    variableName = Regex.Match(condition.Value, @"(?<=\[int\s*:\s*var=)(.*?)(?=\s*\])");
+                    if (variableName.Success)
                     {
                         Match symbol = Regex.Match(condition.Value, @"(?<=\s*\>\s*)(?!=)(.*)\d");
-                        if (symbol.Success && mark.Character.GetVariable<int>(markBool.Value) > int.Parse(symbol.Value.Trim()))
+                        if (symbol.Success && mark.Character.GetVariable<int>(variableName.Value) > int.Parse(symbol.Value.Trim()))
                         {
                             Execute(mark, reason, match.Value);
                         }
                     }
-                    markBool = Regex.Match(condition.Value, @"(?<=\[int\s*:\s*var=)(.*?)(?=\s*\])");
-                    if (markBool.Success)
+                    variableName = Regex.Match(condition.Value, @"(?<=\[int\s*:\s*var=)(.*?)(?=\s*\])");
+                    if (variableName.Success)
                     {
                         Match symbol = Regex.Match(condition.Value, @"(?<=\s*\<\s*)(?!=)(.*)\d");
-                        if (symbol.Success && mark.Character.GetVariable<int>(markBool.Value) < int.Parse(symbol.Value.Trim()))
+                        if (symbol.Success && mark.Character.GetVariable<int>(variableName.Value) < int.Parse(symbol.Value.Trim()))
                         {
                             Execute(mark, reason, match.Value);
                         }
                     }
-                    markBool = Regex.Match(condition.Value, @"(?<=\[int\s*:\s*var=)(.*?)(?=\s*\])");
-                    if (markBool.Success)
+                    variableName = Regex.Match(condition.Value, @"(?<=\[int\s*:\s*var=)(.*?)(?=\s*\])");
+                    if (variableName.Success)
                     {
                         Match symbol = Regex.Match(condition.Value, @"(?<=\s*\>\=\s*)(.*)\d");
-                        if (symbol.Success && mark.Character.GetVariable<int>(markBool.Value) >= int.Parse(symbol.Value.Trim()))
+                        if (symbol.Success && mark.Character.GetVariable<int>(variableName.Value) >= int.Parse(symbol.Value.Trim()))
                         {
                             Execute(mark, reason, match.Value);
                         }
                     }
-                    markBool = Regex.Match(condition.Value, @"(?<=\[int\s*:\s*var=)(.*?)(?=\s*\])");
-                    if (markBool.Success)
+                    variableName = Regex.Match(condition.Value, @"(?<=\[int\s*:\s*var=)(.*?)(?=\s*\])");
+                    if (variableName.Success)
                     {
                         Match symbol = Regex.Match(condition.Value, @"(?<=\s*\<\=\s*)(.*)\d");
-                        if (symbol.Success && mark.Character.GetVariable<int>(markBool.Value) <= int.Parse(symbol.Value.Trim()))
+                        if (symbol.Success && mark.Character.GetVariable<int>(variableName.Value) <= int.Parse(symbol.Value.Trim()))
                         {
                             Execute(mark, reason, match.Value);
                         }
                     }
-                    markBool = Regex.Match(condition.Value, @"(?<=\[int\s*:\s*var=)(.*?)(?=\s*\])");
-                    if (markBool.Success)
+                    variableName = Regex.Match(condition.Value, @"(?<=\[int\s*:\s*var=)(.*?)(?=\s*\])");
+                    if (variableName.Success)
                     {
                         Match symbol = Regex.Match(condition.Value, @"(?<=\s*\!\=\s*)(.*)\d");
-                        if (symbol.Success && mark.Character.GetVariable<int>(markBool.Value) != int.Parse(symbol.Value.Trim()))
+                        if (symbol.Success && mark.Character.GetVariable<int>(variableName.Value) != int.Parse(symbol.Value.Trim()))
                         {
                             Execute(mark, reason, match.Value);
                         }

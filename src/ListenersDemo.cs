@@ -57,13 +57,13 @@ public class ListenersDemo : MonoBehaviour
         Debug.Log("message: " + message + " - sender: " + sender);
         if (sender is Mark)
         {
-            var states = sender as Mark;
+            var mark = sender as Mark;
 
             if (message == "Message from TRIO Console")
             {
-                states.suppress(true, "testSuppressor");
-                states.Character.AddMark("Good Commander");
-                states.Character.TRIOMessage("Message from Character");
+                mark.suppress(true, "testSuppressor");
+                mark.Character.AddMark("Good Commander");
+                mark.Character.TRIOMessage("Message from Character");
             }
         }
 

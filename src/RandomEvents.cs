@@ -149,10 +149,10 @@ namespace Sollaren
 
         void AddRandomEvents()
         {
-            var character = SelectRandomAliveCharacters();
+            var character = SelectRandomAliveCharacter();
             // Both picks are independent and may be the same character; Married rejects that case
             // by ID.
-            var character2 = SelectRandomAliveCharacters();
+            var character2 = SelectRandomAliveCharacter();
             // Range's int upper bound is exclusive, giving 0 to 3; cases 1 and 2 both marry, so
             // marriage has a 2 in 4 chance.
             // With no one alive there is no character to give an event to.
@@ -179,7 +179,7 @@ namespace Sollaren
             TRIOUtils.SetDelay("RandomEvents", Random.Range(4f, 12f));
         }
 
-        TCharacter SelectRandomAliveCharacters()
+        TCharacter SelectRandomAliveCharacter()
         {
             //Select Random Alive Character
             var aliveCharacters = new List<TCharacter>();

@@ -152,11 +152,11 @@ namespace Sollaren
             TRIOManager.Instance.DestroyCharacter(this);
         }
         #endregion
-        #region Buil-in
+        #region Built-in
         private void Awake()
         {
-            Component[] characters = GetComponentsInChildren(typeof(IBehaviour), true);
-            foreach (IBehaviour b in characters)
+            Component[] components = GetComponentsInChildren(typeof(IBehaviour), true);
+            foreach (IBehaviour b in components)
             {
                 if (!pBehaviours.Contains(b)) pBehaviours.Add(b);
             }
@@ -978,16 +978,16 @@ namespace Sollaren
             // State influence is rebuilt from scratch on every refresh. The list is filled in
             // database.States order so that the comparison loop below can pair old and new entries
             // by index.
-            List<IReadData> find        = new List<IReadData>();
+            List<IReadData> newData     = new List<IReadData>();
             foreach (IState state in database.States)
             {
-                find.Add(new IReadData(state));
+                newData.Add(new IReadData(state));
             }
             foreach (Mark mark in Marks)
             {
                 foreach (string posState in mark.PositiveStates)
                 {
-                    IReadData _state = find.Find((f) => f.State.Name == posState);
+                    IReadData _state = newData.Find((f) => f.State.Name == posState);
                     if (_state != null)
                     {
                         // Suppressed marks still appear in a state's mark list, but they add
@@ -1001,7 +1001,7 @@ namespace Sollaren
                 }
                 foreach (string negState in mark.NegativeStates)
                 {
-                    IReadData _state = find.Find((f) => f.State.Name == negState);
+                    IReadData _state = newData.Find((f) => f.State.Name == negState);
                     if (_state != null)
                     {
                         if (!mark.Suppressed)
@@ -1015,13 +1015,13 @@ namespace Sollaren
             // GetStateInfluence see the new values. Old and new entries are matched by index,
             // which holds only while database.States keeps its order and length.
             List<IReadData> oldData = stateAndMarkData;
-            stateAndMarkData = find;
+            stateAndMarkData = newData;
             for(int i = 0; i < oldData.Count; i++)
             {
-                if (oldData[i].Influence != find[i].Influence)
+                if (oldData[i].Influence != newData[i].Influence)
                 {
-                    _onStateInfluenceChanged?.Invoke(find[i].State,find[i].Influence, oldData[i].Influence);
-                    TRIOManager.Instance._onStateInfluenceChanged?.Invoke(this,find[i].State, find[i].Influence, oldData[i].Influence);
+                    _onStateInfluenceChanged?.Invoke(newData[i].State,newData[i].Influence, oldData[i].Influence);
+                    TRIOManager.Instance._onStateInfluenceChanged?.Invoke(this,newData[i].State, newData[i].Influence, oldData[i].Influence);
                 }
             }
             oldData = null;
@@ -1084,16 +1084,16 @@ namespace Sollaren
         /// </summary>
         public IReadData[] GetStateData()
         {
-            IReadData[] _sad  =new IReadData[stateAndMarkData.Count];
+            IReadData[] stateData =new IReadData[stateAndMarkData.Count];
             int i            = 0;
             foreach (IReadData read in stateAndMarkData)
             {
                 IReadData newRead = new IReadData(read.State);
                 newRead.Influence = read.Influence;
                 newRead.Marks     = read.Marks;
-                _sad[i++] = newRead;
+                stateData[i++] = newRead;
             }
-            return _sad;
+            return stateData;
         }
 
         /// <summary>

@@ -460,7 +460,7 @@ namespace Sollaren
                 yield return null;
             }
 
-            if (!CheckManager(character))
+            if (!CheckCharacter(character))
             {
                 DestroyCharacter(character);
                 yield break;
@@ -477,7 +477,7 @@ namespace Sollaren
         {
             yield return new WaitForSeconds(mark.IncreaseTimer);
 
-            if (!CheckManager(character))
+            if (!CheckCharacter(character))
             {
                 DestroyCharacter(character);
                 yield break;
@@ -499,7 +499,7 @@ namespace Sollaren
         {
             yield return new WaitForSeconds(mark.DecreaseTimer);
 
-            if (!CheckManager(character))
+            if (!CheckCharacter(character))
             {
                 DestroyCharacter(character);
                 yield break;
@@ -519,7 +519,7 @@ namespace Sollaren
         {
             yield return new WaitForSeconds(duration);
 
-            if (!CheckManager(character))
+            if (!CheckCharacter(character))
             {
                 DestroyCharacter(character);
                 yield break;
@@ -535,7 +535,7 @@ namespace Sollaren
         {
             yield return new WaitForSeconds(delay);
 
-            if (!CheckManager(character))
+            if (!CheckCharacter(character))
             {
                 DestroyCharacter(character);
                 yield break;
@@ -552,7 +552,7 @@ namespace Sollaren
         {
             yield return new WaitForEndOfFrame();
 
-            if (!CheckManager(character))
+            if (!CheckCharacter(character))
             {
                 DestroyCharacter(character);
                 yield break;
@@ -598,7 +598,7 @@ namespace Sollaren
         /// <summary>
         /// Uses Unity's null check, so a destroyed character counts as null.
         /// </summary>
-        bool CheckManager(TCharacter character)
+        bool CheckCharacter(TCharacter character)
         {
             if (character == null)
             {

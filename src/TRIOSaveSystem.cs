@@ -31,7 +31,7 @@ namespace Sollaren
             foreach (TCharacter character in TRIOManager.Instance.Characters)
             {
                 // Only overridden variables are written; the others keep their defaults on load.
-                List<Variable> overriedVariables =
+                List<Variable> overriddenVariables =
                     character.Variables.FindAll((Variable v) => v.Overrided == true);
 
                 // temporaryState is true while the character's temporary coroutine is running.
@@ -40,7 +40,7 @@ namespace Sollaren
                     ID = character.ID,
                     State = character.CurrentState,
                     Marks = character.Marks,
-                    Variables = overriedVariables,
+                    Variables = overriddenVariables,
                     temporaryState = character.temporaryEnumerator != null,
                     temporaryDuration = character.temporaryDuration
                 };

@@ -140,13 +140,13 @@ namespace Sollaren
         /// </summary>
         float oldTimeScale;
         private bool firstOpen;
-        private Coroutine coroutine;
+        private Coroutine hideCoroutine;
         private Coroutine disableCoroutine;
         /// <summary>
         /// Fade tweens of the last auto-hide pass; null means no fade is running, which lets Log
         /// show the chat again.
         /// </summary>
-        TRIOLean[] value;
+        TRIOLean[] fades;
 
         private TRIOFormat format;
         private List<CharacterContent> characterList;
@@ -630,9 +630,9 @@ namespace Sollaren
                     {
                         if(Messages.Count > 0)
                         {
-                            if (value != null)
+                            if (fades != null)
                             {
-                                foreach (TRIOLean item in value)
+                                foreach (TRIOLean item in fades)
                                 {
                                     item?.Stop();
                                 }
@@ -646,10 +646,10 @@ namespace Sollaren
                             chatMenu.ExpandSize();
                             expanded = true;
 
-                            value = null;
-                            if (!(coroutine is null))
+                            fades = null;
+                            if (!(hideCoroutine is null))
                             {
-                                StopCoroutine(coroutine);
+                                StopCoroutine(hideCoroutine);
                             }
                             onExpand?.Invoke();
                         }                      
@@ -988,7 +988,7 @@ namespace Sollaren
 
             // The chat only pops up by itself while no fade is running, the menu is closed and the
             // log is not expanded.
-            if(Instance.value == null)
+            if(Instance.fades == null)
             {
                 if(Instance.menuState == MenuState.Closed)
                 {
@@ -1011,11 +1011,11 @@ namespace Sollaren
 
         void AutoHide()
         {
-            if (!(coroutine is null))
+            if (!(hideCoroutine is null))
             {
-                StopCoroutine(coroutine);
+                StopCoroutine(hideCoroutine);
             }
-            coroutine = StartCoroutine(HideEnumerator());
+            hideCoroutine = StartCoroutine(HideEnumerator());
         }
 
         /// <summary>
@@ -1036,7 +1036,7 @@ namespace Sollaren
 
             int index = 0, count = 0;
 
-            value = new TRIOLean[Messages.Count];
+            fades = new TRIOLean[Messages.Count];
 
             int c = Messages.Count;
 
@@ -1044,8 +1044,8 @@ namespace Sollaren
             {
                 if (index >= c - 10)
                 {
-                    value[index] = new TRIOLean();
-                    value[index].setValue(this, 1, 0, .2f, 0, LoopType.Normal, .2f * count, (float val) =>
+                    fades[index] = new TRIOLean();
+                    fades[index].setValue(this, 1, 0, .2f, 0, LoopType.Normal, .2f * count, (float val) =>
                     {
                         item.logField.alpha = val;
                     }, () =>
@@ -1072,7 +1072,7 @@ namespace Sollaren
             // Waits until the last fade has started (count × 0.2 s) and passes the last message,
             // so a message arriving meanwhile keeps the chat open.
             disableCoroutine = StartCoroutine(DisableDelay(count * .2f, Messages[c - 1]));
-            coroutine = null;
+            hideCoroutine = null;
         }
 
         IEnumerator DisableDelay(float delay, ChatMessage last)
@@ -1088,7 +1088,7 @@ namespace Sollaren
             {
                 AutoHide();
             }
-            value = null;
+            fades = null;
             disableCoroutine = null;
         }
     }

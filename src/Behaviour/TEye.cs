@@ -223,7 +223,7 @@ namespace Sollaren.Behaviour
                     bool isRect = eye.Key.EyeObject is RectTransform;
                     // UI eyes move in pixels, others in world units, so the radius is scaled down:
                     // a radius of 5 gives 5 for UI and 0.05 otherwise.
-                    float calculcateRadius = isRect ? EyeRadius : EyeRadius / 100;
+                    float calculatedRadius = isRect ? EyeRadius : EyeRadius / 100;
 
                     if (eye.Key.EyeObject != null) // Move the Eye if the Target has been found!
                     {
@@ -238,7 +238,7 @@ namespace Sollaren.Behaviour
                             // The eye moves half the radius and the pupil the full radius, so the
                             // pupil leads inside the eye: with a UI radius of 10, the eye moves 5
                             // and the pupil 10.
-                            eye.Key.EyeObject.transform.localPosition = eye.Value[0].LocalPosition + pos * (calculcateRadius / 2);
+                            eye.Key.EyeObject.transform.localPosition = eye.Value[0].LocalPosition + pos * (calculatedRadius / 2);
                         }
                     }
                     if (eye.Key.PupilObject != null)
@@ -248,7 +248,7 @@ namespace Sollaren.Behaviour
                         if (Vector2.Distance(TargetPosition.Value, eye.Key.PupilObject.position) > (isRect ? 40 : 1)) // Prevent the eye from do calculation if there're too close.
                         {
                             Vector3 pos = (TargetPosition.Value - eye.Key.PupilObject.transform.position).normalized;  // Vector Location limited!
-                            eye.Key.PupilObject.transform.localPosition = eye.Value[1].LocalPosition + pos * calculcateRadius;
+                            eye.Key.PupilObject.transform.localPosition = eye.Value[1].LocalPosition + pos * calculatedRadius;
                         }
                     }
                 }
@@ -258,7 +258,7 @@ namespace Sollaren.Behaviour
                 foreach (KeyValuePair<EyeObjects, EyeComponent[]> eye in eyeDB)
                 {
                     bool isRect = eye.Key.EyeObject is RectTransform;
-                    float calculcateRadius = isRect ? EyeRadius : EyeRadius / 100;
+                    float calculatedRadius = isRect ? EyeRadius : EyeRadius / 100;
 
                     if (eye.Key.EyeObject != null)  // Move the Eye if the Target has been found!
                     {
@@ -267,7 +267,7 @@ namespace Sollaren.Behaviour
                         if (Vector2.Distance(Target.transform.position, eye.Key.EyeObject.transform.position) > (isRect ? 40 : 1)) // Prevent the eye from do calculation if there're too close.
                         {
                             Vector3 pos = (Target.transform.position - eye.Key.EyeObject.transform.position).normalized;  // Vector Location limited!                    
-                            eye.Key.EyeObject.transform.localPosition = eye.Value[0].LocalPosition + pos * (calculcateRadius / 2);  // Calculate the Eye position with the radius.
+                            eye.Key.EyeObject.transform.localPosition = eye.Value[0].LocalPosition + pos * (calculatedRadius / 2);  // Calculate the Eye position with the radius.
                         }
                     }
                     if (eye.Key.PupilObject != null) // Move the Eye if the Target has been found!
@@ -277,7 +277,7 @@ namespace Sollaren.Behaviour
                         if (Vector2.Distance(Target.transform.position, eye.Key.PupilObject.transform.position) > (isRect ? 40 : 1)) // Prevent the eye from do calculation if there're too close.
                         {
                             Vector3 pos = (Target.transform.position - eye.Key.PupilObject.transform.position).normalized;  // Vector Location limited!
-                            eye.Key.PupilObject.transform.localPosition = eye.Value[1].LocalPosition + pos * calculcateRadius;  // Calculate the Pupil position with the radius.
+                            eye.Key.PupilObject.transform.localPosition = eye.Value[1].LocalPosition + pos * calculatedRadius;  // Calculate the Pupil position with the radius.
                         }
                     }
                 }
@@ -446,14 +446,14 @@ namespace Sollaren.Behaviour
             BlinkCoroutine();
         }
 
-        private void SelectHarmony(EyeHarmony variable)
+        private void SelectHarmony(EyeHarmony harmony)
         {
-            Tracking = variable.Tracking;
-            EyeRadius = variable.EyeTrackingRadius;
-            Blink = variable._Blink;
-            closedEyeImg = variable.closedEyeImage;
-            blinkDuration = variable.BlinkDuration;
-            blinkTimer = variable.BlinkTimer;
+            Tracking = harmony.Tracking;
+            EyeRadius = harmony.EyeTrackingRadius;
+            Blink = harmony._Blink;
+            closedEyeImg = harmony.closedEyeImage;
+            blinkDuration = harmony.BlinkDuration;
+            blinkTimer = harmony.BlinkTimer;
 
             // While the eyes are closed the flash step is restarted, so they reopen with the new
             // settings instead of staying shut.

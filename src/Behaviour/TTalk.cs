@@ -958,10 +958,10 @@ namespace Sollaren.Behaviour
                 else
                 {
                     currentMouth.Lips.animator.SetBool(TRIOSettings.SPEAKING_PARAMETER_NAME, true);
-                    float bleed = voiceData.DBNormalize(-1, TRIOAudioMonitor.maxBlendSmooth);
+                    float blend = voiceData.DBNormalize(-1, TRIOAudioMonitor.maxBlendSmooth);
                     // A negative level is held at -1, the resting mouth. Otherwise the mouth
                     // follows the loudness of the current frame.
-                    currentMouth.Lips.animator.SetFloat(TRIOSettings.SPEAKING_BLEND_PARAMETER_NAME, bleed < 0f?-1f:bleed);
+                    currentMouth.Lips.animator.SetFloat(TRIOSettings.SPEAKING_BLEND_PARAMETER_NAME, blend < 0f?-1f:blend);
                 }
             }
         }
