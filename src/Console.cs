@@ -163,7 +163,7 @@ namespace Sollaren
                     cmd = cmd.Remove(index, match.Value.Length);
                     // A null string variable inserts nothing, as String.Insert rejects null and
                     // throws.
-                    cmd = cmd.Insert(index, _mark.Character.GetVariable<string>(vartxt.Value) as string);
+                    cmd = cmd.Insert(index, _mark.Character.GetVariable<string>(vartxt.Value));
                 }
             }
 
@@ -191,7 +191,7 @@ namespace Sollaren
                     {
                         index = cmd.IndexOf(match.Value);
                         cmd = cmd.Remove(index, match.Value.Length);
-                        cmd = cmd.Insert(index, _mark.Spouse.GetVariable<string>(vartxt.Value) as string);
+                        cmd = cmd.Insert(index, _mark.Spouse.GetVariable<string>(vartxt.Value));
                     }
                 }
                 else
@@ -229,7 +229,7 @@ namespace Sollaren
                     cmd = cmd.Remove(index, match.Value.Length);
                     // float.ToString uses the current culture, so in locales with a comma decimal
                     // separator the inserted text may not parse back where a dot is expected.
-                    cmd = cmd.Insert(index, _mark.Character.GetVariable<float>(vartxt.Value).ToString() as string);
+                    cmd = cmd.Insert(index, _mark.Character.GetVariable<float>(vartxt.Value).ToString());
                 }
             }
 
@@ -255,7 +255,7 @@ namespace Sollaren
                     {
                         index = cmd.IndexOf(match.Value);
                         cmd = cmd.Remove(index, match.Value.Length);
-                        cmd = cmd.Insert(index, _mark.Spouse.GetVariable<float>(vartxt.Value).ToString() as string);
+                        cmd = cmd.Insert(index, _mark.Spouse.GetVariable<float>(vartxt.Value).ToString());
                     }
                 }
                 else
@@ -291,7 +291,7 @@ namespace Sollaren
                 {
                     index = cmd.IndexOf(match.Value);
                     cmd = cmd.Remove(index, match.Value.Length);
-                    cmd = cmd.Insert(index, _mark.Character.GetVariable<bool>(vartxt.Value).ToString() as string);
+                    cmd = cmd.Insert(index, _mark.Character.GetVariable<bool>(vartxt.Value).ToString());
                 }
             }   
             
@@ -324,7 +324,7 @@ namespace Sollaren
                     {
                         index = cmd.IndexOf(match.Value);
                         cmd = cmd.Remove(index, match.Value.Length);
-                        cmd = cmd.Insert(index, _mark.Spouse.GetVariable<bool>(vartxt.Value).ToString() as string);
+                        cmd = cmd.Insert(index, _mark.Spouse.GetVariable<bool>(vartxt.Value).ToString());
                     }
                 }
                 else
@@ -382,7 +382,7 @@ namespace Sollaren
                 // with reason Killed.
                 if (match.Value.Equals("this"))
                 {
-                    _mark.Character.RemoveMark((string)_mark, Reason.Removed);
+                    _mark.Character.RemoveMark(_mark, Reason.Removed);
                     continue;
                 }
                 _mark.Character?.RemoveMark(match.Value, Reason.Killed);

@@ -61,7 +61,7 @@ namespace Sollaren
                         }
                         else
                         {
-                            TRIOEditor.Log($"State is already setted to {value}. {TRIOEditor.Color((string)value, "red")}", TLog.Warning, gameObject);
+                            TRIOEditor.Log($"State is already setted to {value}. {TRIOEditor.Color(value, "red")}", TLog.Warning, gameObject);
                         }
                     }
                     else
@@ -446,7 +446,7 @@ namespace Sollaren
             {
                 // A blocked name, or the "all" entry, refuses the mark, and the method returns
                 // null. Callers must handle null here as well as for unknown names.
-                if(BlockList.Contains((string)mark) || BlockList.Contains("all")) return null;
+                if(BlockList.Contains(mark) || BlockList.Contains("all")) return null;
 
                 // The database mark is a template. Each character gets its own copy, so influence,
                 // timers and suppression are never shared.
@@ -508,7 +508,7 @@ namespace Sollaren
                 // and base 3 it becomes 2.
                 if (mark.Influence - mark.BaseInfluence <= 0)
                 {
-                    RemoveMark((string)mark, Reason.Spent);
+                    RemoveMark(mark, Reason.Spent);
                     return;
                 }
                 else
@@ -532,7 +532,7 @@ namespace Sollaren
 
                 if (mark.Influence - influence <= 0)
                 {
-                    RemoveMark((string)mark, Reason.Spent);
+                    RemoveMark(mark, Reason.Spent);
                     return;
                 }
                 else
@@ -566,7 +566,7 @@ namespace Sollaren
                 // non-positive influence.
                 if (validateInfluence <= 0)
                 {
-                    RemoveMark((string)mark, Reason.Spent);
+                    RemoveMark(mark, Reason.Spent);
                     return;
                 }
                 else
@@ -588,7 +588,7 @@ namespace Sollaren
             // comes before the type check in the string overload.
             if(influence < 1)
             {
-                RemoveMark((string)mark, Reason.Spent);
+                RemoveMark(mark, Reason.Spent);
                 return;
             }
             mark.db_i_nfluence(influence, true);
@@ -629,7 +629,7 @@ namespace Sollaren
 
             if (validateInfluence <= 0)
             {
-                RemoveMark((string)mark, Reason.Spent);
+                RemoveMark(mark, Reason.Spent);
                 return;
             }
             else
@@ -663,7 +663,7 @@ namespace Sollaren
         public bool TryGetMark(string markName,out Mark mark)
         {
             mark = Marks.Find((e) => e.Name == markName);
-            return mark != null? true:false;
+            return mark != null;
         }
         public Mark GetMark(string markName)
         {
@@ -711,7 +711,7 @@ namespace Sollaren
             this.Marks.Clear();
             foreach (Mark mark in DefaultMarks)
             {
-                AddMark((string)mark, -1);
+                AddMark(mark, -1);
             }
             RefreshBlockList();
         }
@@ -1073,10 +1073,7 @@ namespace Sollaren
         //check triggers
         public bool Triggered(string state)
         {
-            if (Triggers.Count > 0 && Triggers[0].TriggerState == state)
-                return true;
-            else
-                return false;
+            return Triggers.Count > 0 && Triggers[0].TriggerState == state;
         }
 
         /// <summary>
@@ -1446,10 +1443,9 @@ namespace Sollaren
 
             foreach (IBehaviour behaviour in Behaviours)
             {
-                if (behaviour is T)
+                if (behaviour is T typed)
                 {
-                    T T_behaviour = behaviour as T;
-                    action(T_behaviour);
+                    action(typed);
                 }
             }
         }
@@ -1457,10 +1453,9 @@ namespace Sollaren
         {
             foreach (IBehaviour behaviour in Behaviours)
             {
-                if (behaviour is T)
+                if (behaviour is T typed)
                 {
-                    T T_behaviour = behaviour as T;
-                    return T_behaviour;
+                    return typed;
                 }
             }
             return default(T);
@@ -1613,10 +1608,9 @@ namespace Sollaren
             }
             foreach (IBehaviour behaviour in character.Behaviours)
             {
-                if (behaviour is T)
+                if (behaviour is T typed)
                 {
-                    T T_behaviour = behaviour as T;
-                    action(T_behaviour);
+                    action(typed);
                 }
             }
         }

@@ -153,7 +153,7 @@ namespace Sollaren
                 int val = Mathf.Clamp(value, 0, 1);
                 // Writing through BoolValue keeps the bool and its 0/1 form in step; assigning
                 // BoolValue directly leaves _boolInt unchanged.
-                BoolValue = (val == 0) ? false : true;
+                BoolValue = val != 0;
                 _boolInt = val;
             }
         }
@@ -230,7 +230,7 @@ namespace Sollaren
                 // Same rule as BoolIntValue: the value is clamped to 0..1 and the override bool is
                 // set true only when the result is 1.
                 int val = Mathf.Clamp(value, 0, 1);
-                BoolOverrideValue = (val == 0) ? false : true;
+                BoolOverrideValue = val != 0;
                 _boolIntOverrideValue = val;
             }
         }

@@ -173,7 +173,7 @@ namespace Sollaren.Behaviour
             {
                 // Exactly the mouths whose state name equals the chosen one stay active. Every
                 // other mouth is hidden.
-                mouth.Lips.gameObject.SetActive(mouth.StateName.Equals(Mouth.StateName)? true : false);
+                mouth.Lips.gameObject.SetActive(mouth.StateName.Equals(Mouth.StateName));
             }
         }
 
@@ -252,7 +252,7 @@ namespace Sollaren.Behaviour
             if (immediately && isSpeaking) ResetAll(); //If requested, Reset all blendshape value to 0.
 
             //Check for loops, if there's a loop, then handle those loops by overriding voice parameter and synchronizedSound parameter, then execute line displaying logic by using DisplayText IEnumerator.
-            SpeakQueue(() => ExecuteSpeak(text, immediately, (AudioClip)null, false, AudioMode._3D));
+            SpeakQueue(() => ExecuteSpeak(text, immediately, null, false, AudioMode._3D));
         }
 
         /// <summary>
@@ -700,7 +700,7 @@ namespace Sollaren.Behaviour
                 {
                     createdSource.gameObject.transform.localPosition = Vector3.zero;
                     createdSource.gameObject.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
-                    createdSource.GetComponent<AudioSource>().Play();
+                    createdSource.Play();
                     // Like a created voice, the copy is removed 5 seconds after its clip length.
                     if (createdSource.clip != null) Destroy(createdSource.gameObject, createdSource.clip.length + 5);
                 }
@@ -712,7 +712,7 @@ namespace Sollaren.Behaviour
             existedSourcePath = source.transform.parent;
             existedSourcePosition = source.gameObject.transform.localPosition;
             source.transform.SetParent(currentMouth.Lips.transform);
-            source.transform.localPosition = new Vector3(0f, 0f, 0f);
+            source.transform.localPosition = Vector3.zero;
             source.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
             existedSource = source;
             source.Play();
